@@ -1385,16 +1385,13 @@ namespace SWCenter_v3
                             set_status("-> [" + ruf.File + "] File has invalid data and will be skipped!", true);
                         else
                         {
-                            // The two prefix lists differ. Existing local files are re-checked
-                            // only for the first set. Missing files are also accepted under
-                            // Common\\KVMControl_ and Common\\KVMServer_. A local
-                            // Common\\KVMControl_ or Common\\KVMServer_ file therefore matches
-                            // neither branch and is never compared.
                             if (source_list.Contains("Support\\" + ruf.File))
                             {
                                 if ((ruf.File.StartsWith("Common\\KVMConfig_") ||
                                      ruf.File.StartsWith("Common\\kld.") ||
                                      ruf.File.StartsWith("Common\\notes.") ||
+                                     ruf.File.StartsWith("Common\\KVMControl_") ||
+                                     ruf.File.StartsWith("Common\\KVMServer_") ||
                                      ruf.File.StartsWith("Common\\ocu.") ||
                                      ruf.File.StartsWith("Common\\sr.") ||
                                      ruf.File.StartsWith("KVMConfig\\") ||
@@ -1598,7 +1595,7 @@ namespace SWCenter_v3
 
         /// <summary>
         /// Returns true only if relative_path, once resolved against folder, lies strictly below
-        /// it. The backslash appended to root stops a sibling such as C:\dl2 from matching C:\dl.
+        /// it. The separator appended to root stops a sibling such as C:\dl2 from matching C:\dl.
         /// With folder C:\dl, "a\\b.exe" gives C:\dl\a\b.exe, which is true. "..\\x" gives C:\x,
         /// which is false, and so is an empty path, because it resolves to C:\dl without the
         /// trailing separator.
@@ -1609,7 +1606,7 @@ namespace SWCenter_v3
             {
                 // Trailing separators are trimmed first, so "C:\\dl\\" and "C:\\dl" both give the
                 // root "C:\\dl\\" and the prefix test behaves the same for either.
-                string root = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
+                string root = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
                 // If relative_path is absolute, the concatenation is still resolved as one string.
                 // Any ".." segments are collapsed by GetFullPath before the prefix test.
                 string full = System.IO.Path.GetFullPath(folder + "\\" + relative_path);

@@ -346,7 +346,7 @@ namespace SWCenter_v3
 
         private static bool is_inside_folder(string folder, string path)
         {
-            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(path);
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }

@@ -68,9 +68,6 @@ namespace KVMComponents.Dialogs
             this.MouseDown += new MouseEventHandler(program_move_event);
         }
 
-        /// <summary>
-        /// This overload always gives Yes/No results, whatever yes_no holds.
-        /// </summary>
         public GDialogBox(string msg, bool yes_no, string y = "Yes", string n = "No")
         {
             InitializeComponent();
@@ -79,7 +76,7 @@ namespace KVMComponents.Dialogs
             OK = y;
             Cancel = n;
 
-            YesNoDialog = true;
+            YesNoDialog = yes_no;
 
             this.StartPosition = FormStartPosition.CenterScreen;
 

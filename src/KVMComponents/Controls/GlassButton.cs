@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace KVMComponents.Controls
+{
+    public class GlassButton : Button
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace SWCenter_v3
+{
+    public class InstallInfo
+    {
+        public string VERSION;
+        public bool NOT_INSTALLED_F;
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace SWCenter_v3
+{
+    /// <summary>
+    /// The main window: the Update and Download pages above the program's log.
+    /// </summary>
+    public class MainFrame : Form
+    {
+        public UP_0_Main _upload_frame_0;
+        public DL_0_Main _download_frame_0;
+        private TabControl tabControl1;
+        private TabPage tabPage1;
+        private TabPage tabPage2;
+        private TextBox textBox1;
+
+        public MainFrame()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Appends a line to the log; callable from any thread.
+        /// </summary>
+        public void set_status(string msg)
+        {
+            if (this.InvokeRequired)
+            {
+                // The download thread pumps messages itself; under Mono a scrolling AppendText
+                // racing with it can hang the UI thread, so its lines are added without scrolling.
+                this.BeginInvoke((MethodInvoker)(() => textBox1.Text += msg + Environment.NewLine));
+                return;
+            }
+            textBox1.AppendText(msg + Environment.NewLine);
+        }
+
+        private void InitializeComponent()
+        {
+            this.tabControl1 = new TabControl();
+            this.tabPage1 = new TabPage();
+            this.tabPage2 = new TabPage();
+            this._upload_frame_0 = new UP_0_Main();
+            this._download_frame_0 = new DL_0_Main();
+            this.textBox1 = new TextBox();
+            this.tabControl1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // tabControl1
+            // 
+            this.tabControl1.Controls.Add(this.tabPage1);
+            this.tabControl1.Controls.Add(this.tabPage2);
+            this.tabControl1.Dock = DockStyle.Fill;
+            this.tabControl1.Name = "tabControl1";
+            // 
+            // tabPage1
+            // 
+            this.tabPage1.Controls.Add(this._upload_frame_0);
+            this.tabPage1.Name = "tabPage1";
+            this.tabPage1.Text = "Update";
+            // 
+            // tabPage2
+            // 
+            this.tabPage2.Controls.Add(this._download_frame_0);
+            this.tabPage2.Name = "tabPage2";
+            this.tabPage2.Text = "Download";
+            // 
+            // _upload_frame_0
+            // 
+            this._upload_frame_0.Dock = DockStyle.Fill;
+            this._upload_frame_0.Name = "_upload_frame_0";
+            // 
+            // _download_frame_0
+            // 
+            this._download_frame_0.Dock = DockStyle.Fill;
+            this._download_frame_0.Name = "_download_frame_0";
+            // 
+            // textBox1
+            // 
+            this.textBox1.Dock = DockStyle.Bottom;
+            this.textBox1.Font = new Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            this.textBox1.Multiline = true;
+            this.textBox1.Name = "textBox1";
+            this.textBox1.ReadOnly = true;
+            this.textBox1.ScrollBars = ScrollBars.Vertical;
+            this.textBox1.Size = new Size(584, 120);
+            // 
+            // MainFrame
+            // 
+            this.AutoScaleDimensions = new SizeF(6f, 13f);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.ClientSize = new Size(584, 461);
+            this.Controls.Add(this.tabControl1);
+            this.Controls.Add(this.textBox1);
+            this.Name = "MainFrame";
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.Text = "SW Center";
+            this.tabControl1.ResumeLayout(false);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SWCenter_v3
+{
+    public enum UpdateType
+    {
+        Online
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using KVMComponents.Dialogs;
+using Xunit;
+
+namespace SWCenter_v3.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void program_opens_the_main_window_whose_update_page_reads_versions()
+        {
+            using (TestEnv env = new TestEnv())
+            {
+                File.WriteAllText(Path.Combine(env.Server, "version.info"), "KVMConfig=1.5a\r\n");
+                string installed = null, server = null;
+                Timer timer = new Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    if (GlobalSettings.MAINFRAME == null || !GlobalSettings.MAINFRAME.Visible)
+                        return;
+                    timer.Dispose();
+                    installed = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "installed_KVMConfig").Text;
+                    server = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "server_KVMConfig").Text;
+                    GlobalSettings.MAINFRAME.Close();
+                };
+                timer.Start();
+
+                typeof(MainFrame).Assembly.EntryPoint.Invoke(null, null);
+
+                Assert.Equal("Not installed", installed);
+                Assert.Equal("1.5a", server);
+            }
+        }
+
+        [Theory]
+        [InlineData("ok", "glassButton1", DialogResult.OK)]
+        [InlineData("ok", "glassButton2", DialogResult.Cancel)]
+        [InlineData("yes_no", "glassButton1", DialogResult.Yes)]
+        [InlineData("yes_no", "glassButton2", DialogResult.No)]
+        [InlineData("not_yes_no", "glassButton1", DialogResult.OK)]
+        [InlineData("yes_no", "Escape", DialogResult.Cancel)]
+        public void dialog_box_answers_by_its_kind(string kind, string press, DialogResult expected)
+        {
+            using (TestEnv env = new TestEnv(server_up: false))
+            {
+                MainFrame frame = env.open_main_frame();
+                GDialogBox box = kind == "ok" ? new GDialogBox("Question?") : new GDialogBox("Question?", kind == "yes_no");
+                TestEnv.when_dialog_shown(f =>
+                {
+                    if (press == "Escape")
+                        typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { new KeyEventArgs(Keys.Escape) });
+                    else
+                        ((Button)f.Controls.Find(press, false)[0]).PerformClick();
+                });
+
+                Assert.Equal(expected, box.ShowDialogBox(frame));
+            }
+        }
+    }
+}
