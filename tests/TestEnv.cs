@@ -81,7 +81,7 @@ namespace SWCenter_v3.Tests
             return File.ReadAllText(Path.Combine(root, rel));
         }
 
-        /// <summary>The text of the control of that name directly inside parent.</summary>
+        /// <summary>The control of that name directly inside parent.</summary>
         public static Control find(Control parent, string name)
         {
             return parent.Controls.Find(name, false)[0];

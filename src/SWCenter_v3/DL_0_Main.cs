@@ -50,20 +50,12 @@ namespace SWCenter_v3
         /// </summary>
         public void set_status(string msg)
         {
-            if (this.InvokeRequired)
-            {
-                // The download thread pumps messages itself; under Mono a scrolling AppendText
-                // racing with it can hang the UI thread, so its lines are added without scrolling.
-                this.BeginInvoke((MethodInvoker)(() =>
-                {
-                    textBox1.Text += msg + Environment.NewLine;
-                    if (msg.StartsWith("¤"))
-                        progressBarEx1.set_text(msg);
-                }));
+            MainFrame.append_line(textBox1, msg);
+            if (!msg.StartsWith("¤"))
                 return;
-            }
-            textBox1.AppendText(msg + Environment.NewLine);
-            if (msg.StartsWith("¤"))
+            if (this.InvokeRequired)
+                this.BeginInvoke((MethodInvoker)(() => progressBarEx1.set_text(msg)));
+            else
                 progressBarEx1.set_text(msg);
         }
 

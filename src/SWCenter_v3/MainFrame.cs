@@ -26,14 +26,20 @@ namespace SWCenter_v3
         /// </summary>
         public void set_status(string msg)
         {
-            if (this.InvokeRequired)
-            {
-                // The download thread pumps messages itself; under Mono a scrolling AppendText
-                // racing with it can hang the UI thread, so its lines are added without scrolling.
-                this.BeginInvoke((MethodInvoker)(() => textBox1.Text += msg + Environment.NewLine));
-                return;
-            }
-            textBox1.AppendText(msg + Environment.NewLine);
+            append_line(textBox1, msg);
+        }
+
+        /// <summary>
+        /// Appends a line to a log box from any thread. A line from another thread is moved onto
+        /// the UI thread and added without scrolling: the download thread pumps messages itself,
+        /// and under Mono a scrolling AppendText racing with it can hang the UI thread.
+        /// </summary>
+        internal static void append_line(TextBox log, string msg)
+        {
+            if (log.InvokeRequired)
+                log.BeginInvoke((MethodInvoker)(() => log.Text += msg + Environment.NewLine));
+            else
+                log.AppendText(msg + Environment.NewLine);
         }
 
         private void InitializeComponent()

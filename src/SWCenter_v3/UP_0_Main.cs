@@ -73,14 +73,7 @@ namespace SWCenter_v3
         /// </summary>
         public void set_status(string msg)
         {
-            if (this.InvokeRequired)
-            {
-                // The download thread pumps messages itself; under Mono a scrolling AppendText
-                // racing with it can hang the UI thread, so its lines are added without scrolling.
-                this.BeginInvoke((MethodInvoker)(() => textBox1.Text += msg + Environment.NewLine));
-                return;
-            }
-            textBox1.AppendText(msg + Environment.NewLine);
+            MainFrame.append_line(textBox1, msg);
         }
 
         private void update_button_Click(object sender, EventArgs e)
