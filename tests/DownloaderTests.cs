@@ -17,9 +17,6 @@ namespace SWCenter_v3.Tests
             return TestEnv.find(page, "textBox1").Text;
         }
 
-        // After the files are checked the job opens the download folder through the shell. Mono
-        // 6.8 on this machine fails to hand a folder to xdg-open, so the log goes on with
-        // "-- Download error! --" there; the download itself is complete at this line.
         const string COMPLETE = "-> CRC verified!\n\n-- Download complete! --\n";
 
         [Fact]
@@ -43,7 +40,7 @@ namespace SWCenter_v3.Tests
                 TestEnv.when_dialog_shown(f => ((Button)Array.Find(f.Controls.Find("glassButton1", false), c => true)).PerformClick());
                 button.PerformClick();
                 Assert.False(button.Enabled);
-                TestEnv.pump_until(() => button.Enabled);
+                TestEnv.pump_until(() => button.Enabled && File.Exists(env.Opened));
 
                 Assert.Equal("setup", TestEnv.read(env.Download, "KVMConfig_Setup.exe"));
                 Assert.Equal("vcp", TestEnv.read(env.Download, "Support/Tools/vcp.exe"));
@@ -52,8 +49,9 @@ namespace SWCenter_v3.Tests
                 Assert.False(Directory.Exists(Path.Combine(env.Download, "Support", "KVMServer")));
                 Assert.False(File.Exists(Path.Combine(env.Download, "list.plist")));
                 string log = log_of(page);
-                Assert.Contains(COMPLETE, log);
-                Assert.Contains(COMPLETE, TestEnv.find(frame, "textBox1").Text);
+                Assert.EndsWith(COMPLETE, log);
+                Assert.EndsWith(COMPLETE, TestEnv.find(frame, "textBox1").Text);
+                Assert.Equal(env.Download, File.ReadAllText(env.Opened).Trim());
                 // The bar's caption is the latest step line; the end of the job hides the bar.
                 string[] lines = log.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 Assert.Equal(Array.FindLast(lines, l => l.StartsWith("¤")), progress._text);
@@ -81,7 +79,7 @@ namespace SWCenter_v3.Tests
                 Assert.Equal("suite", TestEnv.read(env.Download, "KVMSuite_Setup.exe"));
                 Assert.Equal("new control", TestEnv.read(env.Download, "Support/Common/KVMControl_kvm.dll"));
                 Assert.Equal("server", TestEnv.read(env.Download, "Support/KVMServer/KVMServer.exe"));
-                Assert.Contains(COMPLETE, log_of(GlobalSettings.MAINFRAME._download_frame_0));
+                Assert.EndsWith(COMPLETE, log_of(GlobalSettings.MAINFRAME._download_frame_0));
             }
         }
 

@@ -22,6 +22,10 @@ namespace SWCenter_v3.Tests
         public readonly string Download;
         public readonly string Temp;
         private readonly string _dir;
+        private static readonly string PATH = Environment.GetEnvironmentVariable("PATH");
+
+        /// <summary>The file in which the stand-in xdg-open notes the folder it was given.</summary>
+        public string Opened { get { return Path.Combine(_dir, "opened"); } }
         private readonly UpdateServer.UpdateServer _server;
 
         public TestEnv(bool server_up = true)
@@ -35,6 +39,12 @@ namespace SWCenter_v3.Tests
             Directory.CreateDirectory(Path.Combine(Install, "Common"));
             Directory.CreateDirectory(Temp);
             Environment.SetEnvironmentVariable("TEMP", Temp);
+            // The download jobs end by starting xdg-open on their folder: this one notes the folder.
+            string bin = Path.Combine(_dir, "bin");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"$0.txt\" && mv \"$0.txt\" \"" + Opened + "\"\n");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", "+x " + bin + "/xdg-open") { UseShellExecute = false }).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + PATH);
 
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -820,15 +820,9 @@ namespace SWCenter_v3
                 GlobalSettings.MAINFRAME._download_frame_0.inform_on_proc_end();
                 try
                 {
-                    // UseShellExecute with the "open" verb on a folder path opens it in the
-                    // Windows shell. If that fails, the job takes the error path and reports an
-                    // error even though the downloads succeeded.
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
-                    {
-                        FileName = dl_path,
-                        UseShellExecute = true,
-                        Verb = "open"
-                    });
+                    // Opens the folder through the shell (Utils.open_folder). If that fails, the job
+                    // takes the error path and reports an error even though the downloads succeeded.
+                    System.Diagnostics.Process.Start(Utils.open_folder(dl_path));
                 }
                 catch (Exception e)
                 {
@@ -1543,12 +1537,7 @@ namespace SWCenter_v3
                 GlobalSettings.MAINFRAME._download_frame_0.inform_on_proc_end();
                 try
                 {
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
-                    {
-                        FileName = dl_path,
-                        UseShellExecute = true,
-                        Verb = "open"
-                    });
+                    System.Diagnostics.Process.Start(Utils.open_folder(dl_path));
                 }
                 catch (Exception e)
                 {

@@ -48,6 +48,17 @@ namespace SWCenter_v3
         }
 
         /// <summary>
+        /// How a folder is opened through the shell: its "open" verb on Windows. Mono 6.8 no longer hands
+        /// a folder on to xdg-open itself, so elsewhere xdg-open is started with it.
+        /// </summary>
+        public static ProcessStartInfo open_folder(string path)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+                return new ProcessStartInfo { FileName = path, UseShellExecute = true, Verb = "open" };
+            return new ProcessStartInfo { FileName = "xdg-open", Arguments = "\"" + path + "\"", UseShellExecute = false };
+        }
+
+        /// <summary>
         /// Lets the user pick the update package; null when cancelled.
         /// </summary>
         public static UpdateFile[] get_update_files()
