@@ -19,16 +19,19 @@ namespace SWCenter_v3.Tests
                 Timer timer = new Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
-                    if (GlobalSettings.MAINFRAME == null || !GlobalSettings.MAINFRAME.Visible)
+                    if (GlobalSettings.MAINFRAME == null || !GlobalSettings.MAINFRAME.Visible
+                        || TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "server_KVMConfig").Text == "...")
                         return;
-                    timer.Dispose();
                     installed = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "installed_KVMConfig").Text;
                     server = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "server_KVMConfig").Text;
-                    GlobalSettings.MAINFRAME.Close();
+                    // Not Close(): Mono at times posts its quit message to the closing window and
+                    // loses it, so Application.Run would never return.
+                    Application.Exit();
                 };
                 timer.Start();
 
                 typeof(MainFrame).Assembly.EntryPoint.Invoke(null, null);
+                timer.Dispose();
 
                 Assert.Equal("Not installed", installed);
                 Assert.Equal("1.5a", server);
