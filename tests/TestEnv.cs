@@ -23,10 +23,10 @@ namespace SWCenter_v3.Tests
         public readonly string Temp;
         private readonly string _dir;
         private static readonly string PATH = Environment.GetEnvironmentVariable("PATH");
+        private readonly UpdateServer.UpdateServer _server;
 
         /// <summary>The file in which the stand-in xdg-open notes the folder it was given.</summary>
         public string Opened { get { return Path.Combine(_dir, "opened"); } }
-        private readonly UpdateServer.UpdateServer _server;
 
         public TestEnv(bool server_up = true)
         {

@@ -48,8 +48,8 @@ namespace SWCenter_v3
         }
 
         /// <summary>
-        /// How a folder is opened through the shell: its "open" verb on Windows. Mono 6.8 no longer hands
-        /// a folder on to xdg-open itself, so elsewhere xdg-open is started with it.
+        /// How a folder is opened through the shell: its "open" verb on Windows. Mono 6.8 no
+        /// longer hands a folder on to xdg-open itself, so elsewhere xdg-open is started with it.
         /// </summary>
         public static ProcessStartInfo open_folder(string path)
         {
