@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using KVMComponents.Dialogs;
@@ -35,6 +36,26 @@ namespace SWCenter_v3.Tests
 
                 Assert.Equal("Not installed", installed);
                 Assert.Equal("1.5a", server);
+            }
+        }
+
+        [Fact]
+        public void lines_from_another_thread_reach_the_log_in_order_in_one_set_while_the_window_is_busy()
+        {
+            using (TestEnv env = new TestEnv(server_up: false))
+            {
+                MainFrame frame = env.open_main_frame();
+                TextBox log = (TextBox)TestEnv.find(frame, "textBox1");
+                int sets = 0;
+                log.TextChanged += (s, e) => sets++;
+                // The UI thread pumps no messages while the lines come, as when it lays out a long log.
+                System.Threading.Thread writer = new System.Threading.Thread(() => { for (int i = 0; i < 100; i++) frame.set_status("line " + i); });
+                writer.Start();
+                writer.Join();
+                TestEnv.pump_until(() => log.Text.Length > 0);
+
+                Assert.Equal(string.Concat(Enumerable.Range(0, 100).Select(i => "line " + i + Environment.NewLine)), log.Text);
+                Assert.Equal(1, sets);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Text;
 using System.Windows.Forms;
 
 namespace SWCenter_v3
@@ -15,6 +17,8 @@ namespace SWCenter_v3
         private TabPage tabPage1;
         private TabPage tabPage2;
         private TextBox textBox1;
+        /// <summary>For each log box, the lines from other threads that wait for the UI thread.</summary>
+        private static readonly Dictionary<TextBox, StringBuilder> _waiting_lines = new Dictionary<TextBox, StringBuilder>();
 
         public MainFrame()
         {
@@ -30,16 +34,39 @@ namespace SWCenter_v3
         }
 
         /// <summary>
-        /// Appends a line to a log box from any thread. A line from another thread is moved onto
+        /// Appends a line to a log box from any thread. Lines from another thread are moved onto
         /// the UI thread and added without scrolling: the download thread pumps messages itself,
-        /// and under Mono a scrolling AppendText racing with it can hang the UI thread.
+        /// and under Mono a scrolling AppendText racing with it can hang the UI thread. Lines that
+        /// come while earlier ones still wait for the UI thread are added with them, so that the
+        /// log's Text, which Mono lays out anew each time it is set, is set once per batch.
         /// </summary>
         internal static void append_line(TextBox log, string msg)
         {
-            if (log.InvokeRequired)
-                log.BeginInvoke((MethodInvoker)(() => log.Text += msg + Environment.NewLine));
-            else
+            if (!log.InvokeRequired)
+            {
                 log.AppendText(msg + Environment.NewLine);
+                return;
+            }
+            lock (_waiting_lines)
+            {
+                StringBuilder waiting;
+                bool queued = _waiting_lines.TryGetValue(log, out waiting);
+                if (!queued)
+                    _waiting_lines[log] = waiting = new StringBuilder();
+                waiting.Append(msg + Environment.NewLine);
+                if (queued)
+                    return;
+            }
+            log.BeginInvoke((MethodInvoker)(() =>
+            {
+                string lines;
+                lock (_waiting_lines)
+                {
+                    lines = _waiting_lines[log].ToString();
+                    _waiting_lines.Remove(log);
+                }
+                log.Text += lines;
+            }));
         }
 
         private void InitializeComponent()
