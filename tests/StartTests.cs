@@ -40,7 +40,7 @@ namespace SWCenter_v3.Tests
         }
 
         [Fact]
-        public void lines_from_another_thread_reach_the_log_in_order_in_one_set_while_the_window_is_busy()
+        public void lines_from_another_thread_reach_the_log_in_order_in_one_set_while_the_window_is_busy_and_wait_once_it_scrolled()
         {
             using (TestEnv env = new TestEnv(server_up: false))
             {
@@ -54,8 +54,18 @@ namespace SWCenter_v3.Tests
                 writer.Join();
                 TestEnv.pump_until(() => log.Text.Length > 0);
 
-                Assert.Equal(string.Concat(Enumerable.Range(0, 100).Select(i => "line " + i + Environment.NewLine)), log.Text);
+                string lines = string.Concat(Enumerable.Range(0, 100).Select(i => "line " + i + Environment.NewLine));
+                Assert.Equal(lines, log.Text);
                 Assert.Equal(1, sets);
+
+                // A line from the UI thread scrolls the log; setting its Text then moves it back to its
+                // top, which must not race the writer's own message pumping: the writer waits for it.
+                frame.set_status("from the UI thread");
+                writer = new System.Threading.Thread(() => frame.set_status("from another thread"));
+                writer.Start();
+                Assert.False(writer.Join(1000));
+                TestEnv.pump_until(() => !writer.IsAlive);
+                Assert.Equal(lines + "from the UI thread" + Environment.NewLine + "from another thread" + Environment.NewLine, log.Text);
             }
         }
 

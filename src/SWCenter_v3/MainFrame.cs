@@ -19,6 +19,8 @@ namespace SWCenter_v3
         private TextBox textBox1;
         /// <summary>For each log box, the lines from other threads that wait for the UI thread.</summary>
         private static readonly Dictionary<TextBox, StringBuilder> _waiting_lines = new Dictionary<TextBox, StringBuilder>();
+        /// <summary>The log boxes that AppendText has scrolled since their Text was last set.</summary>
+        private static readonly HashSet<TextBox> _scrolled_logs = new HashSet<TextBox>();
 
         public MainFrame()
         {
@@ -36,17 +38,22 @@ namespace SWCenter_v3
         /// <summary>
         /// Appends a line to a log box from any thread. Lines from another thread are moved onto
         /// the UI thread and added without scrolling: the download thread pumps messages itself,
-        /// and under Mono a scrolling AppendText racing with it can hang the UI thread. Lines that
-        /// come while earlier ones still wait for the UI thread are added with them, so that the
-        /// log's Text, which Mono lays out anew each time it is set, is set once per batch.
+        /// and under Mono a scrolling AppendText racing with it can hang the UI thread. Setting the
+        /// Text of a log that AppendText scrolled moves it back to its top, so that set is waited
+        /// for. Lines that come while earlier ones still wait for the UI thread are added with
+        /// them, so that the log's Text, which Mono lays out anew each time it is set, is set once
+        /// per batch.
         /// </summary>
         internal static void append_line(TextBox log, string msg)
         {
             if (!log.InvokeRequired)
             {
                 log.AppendText(msg + Environment.NewLine);
+                lock (_waiting_lines)
+                    _scrolled_logs.Add(log);
                 return;
             }
+            bool scrolled;
             lock (_waiting_lines)
             {
                 StringBuilder waiting;
@@ -56,8 +63,9 @@ namespace SWCenter_v3
                 waiting.Append(msg + Environment.NewLine);
                 if (queued)
                     return;
+                scrolled = _scrolled_logs.Remove(log);
             }
-            log.BeginInvoke((MethodInvoker)(() =>
+            MethodInvoker add_waiting = () =>
             {
                 string lines;
                 lock (_waiting_lines)
@@ -66,7 +74,11 @@ namespace SWCenter_v3
                     _waiting_lines.Remove(log);
                 }
                 log.Text += lines;
-            }));
+            };
+            if (scrolled)
+                log.Invoke(add_waiting);
+            else
+                log.BeginInvoke(add_waiting);
         }
 
         private void InitializeComponent()
