@@ -27,10 +27,13 @@ namespace SWCenter_v3.Tests
                 env.write_list("list_config.plist",
                     TestEnv.put(Path.Combine(env.Server, "config"), "KVMConfig_Setup.exe", "setup"),
                     TestEnv.put(Path.Combine(env.Server, "config"), "Support\\Tools\\vcp.exe", "vcp"));
+                // A changed file already there, outside the config prefixes, is fetched again.
+                TestEnv.put(env.Download, "Support\\Common\\KVMControl_kvm.dll", "old control");
                 env.write_list("list.plist",
                     TestEnv.put(env.Server, "Common\\kld.dll", "kld"),
                     TestEnv.put(env.Server, "KVMConfig\\KVMConfig.exe", "config"),
-                    TestEnv.put(env.Server, "KVMServer\\KVMServer.exe", "not for config"));
+                    TestEnv.put(env.Server, "KVMServer\\KVMServer.exe", "not for config"),
+                    TestEnv.put(env.Server, "Common\\KVMControl_kvm.dll", "new control"));
                 MainFrame frame = env.open_main_frame();
                 DL_0_Main page = frame._download_frame_0;
                 ((TabControl)TestEnv.find(frame, "tabControl1")).SelectedTab = (TabPage)page.Parent;
@@ -46,6 +49,7 @@ namespace SWCenter_v3.Tests
                 Assert.Equal("vcp", TestEnv.read(env.Download, "Support/Tools/vcp.exe"));
                 Assert.Equal("kld", TestEnv.read(env.Download, "Support/Common/kld.dll"));
                 Assert.Equal("config", TestEnv.read(env.Download, "Support/KVMConfig/KVMConfig.exe"));
+                Assert.Equal("new control", TestEnv.read(env.Download, "Support/Common/KVMControl_kvm.dll"));
                 Assert.False(Directory.Exists(Path.Combine(env.Download, "Support", "KVMServer")));
                 Assert.False(File.Exists(Path.Combine(env.Download, "list.plist")));
                 string log = log_of(page);
@@ -84,7 +88,7 @@ namespace SWCenter_v3.Tests
         }
 
         [Fact]
-        public void download_ends_in_error_and_releases_the_page_when_the_server_is_down()
+        public void download_ends_in_error_and_releases_the_page_when_the_server_is_down_or_lacks_the_base_list()
         {
             using (TestEnv env = new TestEnv(server_up: false))
             {
@@ -99,6 +103,21 @@ namespace SWCenter_v3.Tests
                 Assert.Contains("-> Failed to connect to update server!", log);
                 Assert.EndsWith("-- Download error! --" + Environment.NewLine, log);
                 Assert.False(progress.Visible);
+            }
+            using (TestEnv env = new TestEnv())
+            {
+                env.write_list("list_config.plist",
+                    TestEnv.put(Path.Combine(env.Server, "config"), "KVMConfig_Setup.exe", "setup"));
+                DL_0_Main page = env.open_main_frame()._download_frame_0;
+
+                Thread thread = null;
+                Downloader.download_software(SoftwareType.KVMConfig, ref thread);
+                TestEnv.pump_until(() => !thread.IsAlive);
+
+                // The server has no base list.
+                string log = log_of(page);
+                Assert.Contains("-> Failed to download file list!", log);
+                Assert.EndsWith("-- Download error! --" + Environment.NewLine, log);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace SWCenter_v3.Tests
         }
 
         [Fact]
-        public void online_update_fails_when_the_server_is_down()
+        public void online_update_fails_when_the_server_is_down_or_a_file_cannot_be_fetched()
         {
             using (TestEnv env = new TestEnv(server_up: false))
             {
@@ -65,6 +65,27 @@ namespace SWCenter_v3.Tests
 
                 string log = log_of(frame);
                 Assert.Contains("-> Failed to connect to update server!", log);
+                Assert.EndsWith("-- Update failed! --" + Environment.NewLine, log);
+                Assert.Empty(Directory.GetFileSystemEntries(env.Temp));
+            }
+            using (TestEnv env = new TestEnv())
+            {
+                TestEnv.put(env.Install, "Common\\kld.dll", "old kld");
+                TestEnv.put(env.Install, "KVMServer\\KVMServer.exe", "old exe");
+                env.write_list("list.plist",
+                    TestEnv.put(env.Server, "Common\\kld.dll", "new kld"),
+                    TestEnv.put(env.Server, "KVMServer\\KVMServer.exe", "new exe"));
+                File.Delete(Path.Combine(env.Server, "KVMServer", "KVMServer.exe"));
+                MainFrame frame = env.open_main_frame();
+
+                Thread thread = null;
+                Updater.update_software(SoftwareType.KVMServer, ref thread);
+
+                // One file fails: nothing is installed and the update fails.
+                Assert.Equal("old kld", TestEnv.read(env.Install, "Common/kld.dll"));
+                Assert.Equal("old exe", TestEnv.read(env.Install, "KVMServer/KVMServer.exe"));
+                string log = log_of(frame);
+                Assert.Contains("-> OK: 1 Failed: 1", log);
                 Assert.EndsWith("-- Update failed! --" + Environment.NewLine, log);
                 Assert.Empty(Directory.GetFileSystemEntries(env.Temp));
             }
@@ -98,7 +119,7 @@ namespace SWCenter_v3.Tests
         }
 
         [Fact]
-        public void package_update_copies_the_zip_files_picked_in_the_dialog()
+        public void package_update_copies_the_zip_files_picked_in_the_dialog_and_fails_on_a_corrupt_one()
         {
             using (TestEnv env = new TestEnv())
             {
@@ -110,20 +131,28 @@ namespace SWCenter_v3.Tests
                         using (StreamWriter w = new StreamWriter(archive.CreateEntry(entry[0]).Open()))
                             w.Write(entry[1]);
                 }
+                string corrupt = Path.Combine(env.Temp, "..", "corrupt.zip");
+                File.WriteAllText(corrupt, "not a zip");
                 MainFrame frame = env.open_main_frame();
                 // The user types the package's path into the real OpenFileDialog's focused file
                 // name box and presses Open.
-                TestEnv.when_dialog_shown(f =>
+                Action<string> pick = file => TestEnv.when_dialog_shown(f =>
                 {
                     foreach (Control c in f.Controls)
                         if (c is ComboBox && c.Focused)
-                            c.Text = Path.GetFullPath(zip);
+                            c.Text = Path.GetFullPath(file);
                     foreach (Control c in f.Controls)
                         if (c is Button && c.Text == "Open")
                             ((Button)c).PerformClick();
                 });
 
                 Thread thread = null;
+                pick(corrupt);
+                Updater.update_software(SoftwareType.KVMSuite, ref thread);
+                Assert.Equal("old exe", TestEnv.read(env.Install, "KVMConfig/KVMConfig.exe"));
+                Assert.EndsWith("-- Update failed! --" + Environment.NewLine, log_of(frame));
+
+                pick(zip);
                 Updater.update_software(SoftwareType.KVMSuite, ref thread);
 
                 Assert.Equal("new kld", TestEnv.read(env.Install, "Common/kld.dll"));

@@ -132,12 +132,11 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\Common");
                             foreach (string source in sources)
                             {
-                                // EndsWith compares literally and is case-sensitive, so this skips
-                                // names ending in ".txt" and names whose last characters are
-                                // exactly ".c*". It does not treat "*" as a wildcard. Skipped
+                                // The tests are case-sensitive: this skips names ending in ".txt"
+                                // and names whose extension starts with ".c" (".c*"). Skipped
                                 // files are absent from source_list and so are treated as missing
                                 // if the server lists them.
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\Common\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\Common\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -149,7 +148,7 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\KVMConfig");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\KVMConfig\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\KVMConfig\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -161,7 +160,7 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\Tools");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\Tools\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\Tools\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -193,8 +192,9 @@ namespace SWCenter_v3
 
                 set_status(string.Empty, true);
                 set_status("¤ Connecting to update server...", true);
-                // try_count and dl_error are shared by every retry loop that follows. try_count is
-                // reset only at the points where it is explicitly set to 0. dl_error is written
+                // try_count and dl_error are shared by every retry loop that follows, except that
+                // the base list has its own counter, list_try_count. try_count is reset only at
+                // the points where it is explicitly set to 0. dl_error is written
                 // from the worker threads and read here after each thread has finished.
                 int try_count = 0;
                 bool dl_error = false;
@@ -213,7 +213,7 @@ namespace SWCenter_v3
                             System.Net.WebClient client = new System.Net.WebClient();
                             Byte[] data = client.DownloadData(new Uri(GlobalSettings.DOWNLOAD_URL));
                             // DownloadData either returns an array or throws, so in practice the
-                            // WebException branch is what sets the failure flag.
+                            // catch branches are what set the failure flag.
                             if (data == null)
                                 dl_error = true;
                             else
@@ -225,7 +225,7 @@ namespace SWCenter_v3
                         }
                         catch (Exception e)
                         {
-
+                            dl_error = true;
                         }
                     });
                     tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -292,11 +292,12 @@ namespace SWCenter_v3
                 // This outer loop exits only through the break at the end of phase one, after the
                 // base list has been fetched. If that last fetch fails, control returns to the top
                 // and phase one repeats in full: list_config.plist is fetched again and files are
-                // recompared. Only the retry counter grows across those repeats.
+                // recompared. Only list_try_count grows across those repeats.
                 set_status("¤ Downloading file list...", true);
                 List<string> update_files;
                 List<RepoUpdateFile> files_to_download;
                 int files_done, succesful_downloads;
+                int list_try_count = 0;
                 while (true)
                 {
                     System.Threading.Thread tt1 = new System.Threading.Thread(() =>
@@ -323,7 +324,7 @@ namespace SWCenter_v3
                         }
                         catch (Exception e)
                         {
-
+                            dl_error = true;
                         }
                     });
                     tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -352,8 +353,8 @@ namespace SWCenter_v3
                         set_status("-> Download completed.", true);
 
                         set_status("¤ Reading file list...", true);
-                        // The budget is reset once the list is in hand. From here it covers every
-                        // per-file download in phase one together, not each file separately.
+                        // The budget is reset once the list is in hand, and again for each file
+                        // that phase one downloads.
                         try_count = 0;
                         update_files = new List<string>();
                         try
@@ -443,8 +444,10 @@ namespace SWCenter_v3
                         foreach (RepoUpdateFile updateFile in files_to_download)
                         {
                             set_status("¤ Downloading [" + updateFile.File + "]...", true);
-                            // Per-file retry loop. dl_error is cleared before each attempt so a
-                            // stale flag from an earlier file or attempt does not decide this one.
+                            try_count = 0;
+                            // Per-file retry loop, with its own budget. dl_error is cleared
+                            // before each attempt so a stale flag from an earlier file or attempt
+                            // does not decide this one.
                             while (true)
                             {
                                 dl_error = false;
@@ -482,7 +485,7 @@ namespace SWCenter_v3
                                     }
                                     catch (Exception e)
                                     {
-
+                                        dl_error = true;
                                     }
                                 });
                                 tt2.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -495,9 +498,7 @@ namespace SWCenter_v3
                                     break;
                                 else
                                 {
-                                    // try_count is not reset per file, so once the shared budget
-                                    // of 3 retries is spent, each later failure counts its file as
-                                    // failed on the first attempt.
+                                    // try_count is reset per file, so each file gets 4 attempts.
                                     if (try_count < 3)
                                         try_count += 1;
                                     else
@@ -556,7 +557,7 @@ namespace SWCenter_v3
                         set_status("¤ Downloading base file list [Config]...", true);
                         // tt1 reuses the variable declared at the top of this loop iteration. The
                         // base list is fetched once here. Its failure either loops back for a full
-                        // phase-one repeat or ends the job when the budget is spent.
+                        // phase-one repeat or ends the job when list_try_count is spent.
                         tt1 = new System.Threading.Thread(() =>
                         {
                             try
@@ -578,7 +579,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception e)
                             {
-
+                                dl_error = true;
                             }
                         });
                         tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -593,8 +594,8 @@ namespace SWCenter_v3
                             break;
                         else
                         {
-                            if (try_count < 3)
-                                try_count += 1;
+                            if (list_try_count < 3)
+                                list_try_count += 1;
                             else
                             {
                                 set_status("-> Failed to download file list!", true);
@@ -653,12 +654,15 @@ namespace SWCenter_v3
                             // with the "Support\\" prefix added. Both branches accept only the
                             // listed prefixes: Common files starting with KVMConfig_, kld.,
                             // notes., ocu. or sr., plus everything under KVMConfig or Tools. Any
-                            // other valid entry is ignored but still counted in files_done.
+                            // other valid entry is ignored but still counted in files_done, unless
+                            // the CRC check below deleted its local copy.
                             if (source_list.Contains("Support\\" + ruf.File))
                             {
                                 // A local copy with an accepted prefix is downloaded again only
-                                // when its checksum differs.
-                                if ((ruf.File.StartsWith("Common\\KVMConfig_") ||
+                                // when its checksum differs. One that the CRC check deleted is
+                                // downloaded again whatever its prefix.
+                                if ((!System.IO.File.Exists(GlobalSettings.DOWNLOAD_PATH + "\\Support\\" + ruf.File) ||
+                                     ruf.File.StartsWith("Common\\KVMConfig_") ||
                                      ruf.File.StartsWith("Common\\kld.") ||
                                      ruf.File.StartsWith("Common\\notes.") ||
                                      ruf.File.StartsWith("Common\\ocu.") ||
@@ -708,6 +712,7 @@ namespace SWCenter_v3
                 foreach (RepoUpdateFile updateFile in files_to_download)
                 {
                     set_status("¤ Downloading [" + updateFile.File + "]...", true);
+                    try_count = 0;
                     while (true)
                     {
                         // Unlike phase one, this attempt does not call is_inside_folder again.
@@ -736,7 +741,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception e)
                             {
-
+                                dl_error = true;
                             }
                         });
                         tt2.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -749,7 +754,7 @@ namespace SWCenter_v3
                             break;
                         else
                         {
-                            // The phase-two budget is shared across all files, as in phase one.
+                            // Each file has its own budget, as in phase one.
                             if (try_count < 3)
                                 try_count += 1;
                             else
@@ -787,9 +792,9 @@ namespace SWCenter_v3
                             set_status("-> [" + ruf.File + "] File has invalid data and will be skipped!", true);
                         else
                         {
-                            // A mismatch here deletes the local copy and restarts at go_down1. The
-                            // file is then compared again with its source_list entry still
-                            // present. The retry budget is not reset for that pass.
+                            // A mismatch here deletes the local copy and restarts at go_down1,
+                            // where its source_list entry is still present and the missing file
+                            // is queued again.
                             if ((source_list.Contains("Support\\" + ruf.File)) && !(Utils.compare_file(GlobalSettings.DOWNLOAD_PATH + "\\Support\\" + ruf.File, ruf)))
                             {
                                 set_status("-> [" + ruf.File + "] File has different MD5 checksum!", true);
@@ -905,7 +910,7 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\Common");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\Common\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\Common\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -917,7 +922,7 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\KVMConfig");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\KVMConfig\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\KVMConfig\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -929,21 +934,21 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\Tools");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\Tools\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\Tools\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
                                 }
                             }
                         }
-                        // KVMControl and KVMServer files use the same literal .txt and .c*
+                        // KVMControl and KVMServer files use the same .txt and .c*
                         // exclusion as the other subfolders.
                         if (System.IO.Directory.Exists(dl_path + "\\Support\\KVMControl"))
                         {
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\KVMControl");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\KVMControl\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\KVMControl\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -955,7 +960,7 @@ namespace SWCenter_v3
                             sources = System.IO.Directory.GetFiles(dl_path + "\\Support\\KVMServer");
                             foreach (string source in sources)
                             {
-                                if ((!source.EndsWith(".txt")) && (!source.EndsWith(".c*")))
+                                if ((!source.EndsWith(".txt")) && (!System.IO.Path.GetExtension(source).StartsWith(".c")))
                                 {
                                     source_list.Add("Support\\KVMServer\\" + System.IO.Path.GetFileName(source));
                                     set_status("-> Support\\KVMServer\\" + System.IO.Path.GetFileName(source) + " [" + new System.IO.FileInfo(source).Length.ToString() + " bytes]", true);
@@ -1017,7 +1022,7 @@ namespace SWCenter_v3
                         }
                         catch (Exception e)
                         {
-
+                            dl_error = true;
                         }
                     });
                     tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -1084,6 +1089,7 @@ namespace SWCenter_v3
                 List<string> update_files;
                 List<RepoUpdateFile> files_to_download;
                 int files_done, succesful_downloads;
+                int list_try_count = 0;
                 // As in the config worker, only a successful base-list fetch at the end of phase
                 // one leaves this loop. A failure there repeats the whole suite phase one.
                 while (true)
@@ -1109,7 +1115,7 @@ namespace SWCenter_v3
                         }
                         catch (Exception e)
                         {
-
+                            dl_error = true;
                         }
                     });
                     tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -1202,6 +1208,7 @@ namespace SWCenter_v3
                         foreach (RepoUpdateFile updateFile in files_to_download)
                         {
                             set_status("¤ Downloading [" + updateFile.File + "]...", true);
+                            try_count = 0;
                             while (true)
                             {
                                 dl_error = false;
@@ -1234,7 +1241,7 @@ namespace SWCenter_v3
                                     }
                                     catch (Exception e)
                                     {
-
+                                        dl_error = true;
                                     }
                                 });
                                 tt2.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -1314,7 +1321,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception e)
                             {
-
+                                dl_error = true;
                             }
                         });
                         tt1.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -1327,8 +1334,8 @@ namespace SWCenter_v3
                             break;
                         else
                         {
-                            if (try_count < 3)
-                                try_count += 1;
+                            if (list_try_count < 3)
+                                list_try_count += 1;
                             else
                             {
                                 set_status("-> Failed to download file list!", true);
@@ -1381,7 +1388,8 @@ namespace SWCenter_v3
                         {
                             if (source_list.Contains("Support\\" + ruf.File))
                             {
-                                if ((ruf.File.StartsWith("Common\\KVMConfig_") ||
+                                if ((!System.IO.File.Exists(GlobalSettings.DOWNLOAD_PATH + "\\Support\\" + ruf.File) ||
+                                     ruf.File.StartsWith("Common\\KVMConfig_") ||
                                      ruf.File.StartsWith("Common\\kld.") ||
                                      ruf.File.StartsWith("Common\\notes.") ||
                                      ruf.File.StartsWith("Common\\KVMControl_") ||
@@ -1439,6 +1447,7 @@ namespace SWCenter_v3
                 foreach (RepoUpdateFile updateFile in files_to_download)
                 {
                     set_status("¤ Downloading [" + updateFile.File + "]...", true);
+                    try_count = 0;
                     while (true)
                     {
                         dl_error = false;
@@ -1463,7 +1472,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception e)
                             {
-
+                                dl_error = true;
                             }
                         });
                         tt2.SetApartmentState(System.Threading.ApartmentState.STA);

@@ -435,7 +435,7 @@ namespace SWCenter_v3
                         for (int i = 0; i < array.Length; i++)
                         {
                             string text3 = array[i];
-                            if (!text3.EndsWith(".txt") && !text3.EndsWith(".c*") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
+                            if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
                                 list.Add("KVMConfig\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
@@ -481,6 +481,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception)
                             {
+                                dl_error = true;
                             }
                         });
                         et.SetApartmentState(ApartmentState.STA);
@@ -550,6 +551,7 @@ namespace SWCenter_v3
                                     }
                                     catch (Exception)
                                     {
+                                        dl_error = true;
                                     }
                                 });
                                 et.SetApartmentState(ApartmentState.STA);
@@ -678,6 +680,7 @@ namespace SWCenter_v3
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
+                                            num = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -711,6 +714,7 @@ namespace SWCenter_v3
                                                     }
                                                     catch (Exception)
                                                     {
+                                                        dl_error = true;
                                                     }
                                                 });
                                                 et.SetApartmentState(ApartmentState.STA);
@@ -750,6 +754,8 @@ namespace SWCenter_v3
                                         else
                                         {
                                             Updater.set_status("-> Failed to download some update files!", true);
+                                            failed = true;
+                                            goto update_end;
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
@@ -788,8 +794,10 @@ namespace SWCenter_v3
                         }
                         catch (Exception)
                         {
+                            failed = true;
                         }
                     }
+                update_end:
                     Updater.clear_folder(text2);
                     Updater.clear_root_folder(text2);
                     Updater.set_status("-> Temp directory removed!", true);
@@ -865,7 +873,7 @@ namespace SWCenter_v3
                         for (int i = 0; i < array.Length; i++)
                         {
                             string text3 = array[i];
-                            if (!text3.EndsWith(".txt") && !text3.EndsWith(".c*") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
+                            if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
                                 list.Add("KVMControl\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
@@ -911,6 +919,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception)
                             {
+                                dl_error = true;
                             }
                         });
                         et.SetApartmentState(ApartmentState.STA);
@@ -980,6 +989,7 @@ namespace SWCenter_v3
                                     }
                                     catch (Exception)
                                     {
+                                        dl_error = true;
                                     }
                                 });
                                 et.SetApartmentState(ApartmentState.STA);
@@ -1108,6 +1118,7 @@ namespace SWCenter_v3
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
+                                            num = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -1141,6 +1152,7 @@ namespace SWCenter_v3
                                                     }
                                                     catch (Exception)
                                                     {
+                                                        dl_error = true;
                                                     }
                                                 });
                                                 et.SetApartmentState(ApartmentState.STA);
@@ -1180,6 +1192,8 @@ namespace SWCenter_v3
                                         else
                                         {
                                             Updater.set_status("-> Failed to download some update files!", true);
+                                            failed = true;
+                                            goto update_end;
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
@@ -1218,8 +1232,10 @@ namespace SWCenter_v3
                         }
                         catch (Exception)
                         {
+                            failed = true;
                         }
                     }
+                update_end:
                     Updater.clear_folder(text2);
                     Updater.clear_root_folder(text2);
                     Updater.set_status("-> Temp directory removed!", true);
@@ -1295,7 +1311,7 @@ namespace SWCenter_v3
                         for (int i = 0; i < array.Length; i++)
                         {
                             string text3 = array[i];
-                            if (!text3.EndsWith(".txt") && !text3.EndsWith(".c*") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
+                            if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
                                 list.Add("KVMServer\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
@@ -1341,6 +1357,7 @@ namespace SWCenter_v3
                             }
                             catch (Exception)
                             {
+                                dl_error = true;
                             }
                         });
                         et.SetApartmentState(ApartmentState.STA);
@@ -1410,6 +1427,7 @@ namespace SWCenter_v3
                                     }
                                     catch (Exception)
                                     {
+                                        dl_error = true;
                                     }
                                 });
                                 et.SetApartmentState(ApartmentState.STA);
@@ -1538,6 +1556,7 @@ namespace SWCenter_v3
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
+                                            num = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -1571,6 +1590,7 @@ namespace SWCenter_v3
                                                     }
                                                     catch (Exception)
                                                     {
+                                                        dl_error = true;
                                                     }
                                                 });
                                                 et.SetApartmentState(ApartmentState.STA);
@@ -1610,6 +1630,8 @@ namespace SWCenter_v3
                                         else
                                         {
                                             Updater.set_status("-> Failed to download some update files!", true);
+                                            failed = true;
+                                            goto update_end;
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
@@ -1648,8 +1670,10 @@ namespace SWCenter_v3
                         }
                         catch (Exception)
                         {
+                            failed = true;
                         }
                     }
+                update_end:
                     Updater.clear_folder(text2);
                     Updater.clear_root_folder(text2);
                     Updater.set_status("-> Temp directory removed!", true);
@@ -1695,7 +1719,7 @@ namespace SWCenter_v3
                     for (int i = 0; i < files.Length; i++)
                     {
                         string text3 = files[i];
-                        if (!text3.EndsWith(".txt") && !text3.EndsWith(".c*") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
+                        if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                         {
                             list.Add("Tools\\" + Path.GetFileName(text3));
                             Updater.set_status(string.Concat(new string[]
@@ -1741,6 +1765,7 @@ namespace SWCenter_v3
                         }
                         catch (Exception)
                         {
+                            dl_error = true;
                         }
                     });
                     et.SetApartmentState(ApartmentState.STA);
@@ -1809,6 +1834,7 @@ namespace SWCenter_v3
                                 }
                                 catch (Exception)
                                 {
+                                    dl_error = true;
                                 }
                             });
                             et.SetApartmentState(ApartmentState.STA);
@@ -1909,7 +1935,7 @@ namespace SWCenter_v3
                                         }
                                     }
                                 }
-                                if (num2 > 0)
+                                if (list2.Count > 0)
                                 {
                                     list2.Add(new RepoUpdateFile("Tools\\SWShell.exe")
                                     {
@@ -1932,6 +1958,7 @@ namespace SWCenter_v3
                                     {
                                         Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                         bool downloaded = false;
+                                        num = 0;
                                         while (true)
                                         {
                                             dl_error = false;
@@ -1965,6 +1992,7 @@ namespace SWCenter_v3
                                                 }
                                                 catch (Exception)
                                                 {
+                                                    dl_error = true;
                                                 }
                                             });
                                             et.SetApartmentState(ApartmentState.STA);
@@ -2004,6 +2032,8 @@ namespace SWCenter_v3
                                     else
                                     {
                                         Updater.set_status("-> Failed to download some update files!", true);
+                                        failed = true;
+                                        goto update_end;
                                     }
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Updating files...", true);
@@ -2085,8 +2115,10 @@ namespace SWCenter_v3
                     }
                     catch (Exception)
                     {
+                        failed = true;
                     }
                 }
+            update_end:
                 if (failed)
                 {
                     Updater.clear_folder(text2);
@@ -2096,6 +2128,8 @@ namespace SWCenter_v3
                     Updater.set_status("-- Update failed! --", true);
                     return false;
                 }
+                Updater.clear_folder(text2);
+                Updater.clear_root_folder(text2);
                 return true;
             }
             catch (Exception)
@@ -2141,6 +2175,7 @@ namespace SWCenter_v3
                             text3 = text2 + "\\" + text3;
                             text = text3;
                             ZipFile zipFile = null;
+                            bool unpacked = true;
                             try
                             {
                                 Updater.set_status("¤ Creating temp directory...", true);
@@ -2195,7 +2230,7 @@ namespace SWCenter_v3
                                                     Updater.set_status("-> " + name.Replace("/", "\\") + " skipped!", true);
                                                     continue;
                                                 }
-                                                Path.GetDirectoryName(path);
+                                                Directory.CreateDirectory(Path.GetDirectoryName(path));
                                                 byte[] array2 = new byte[4096];
                                                 using (Stream inputStream = zipFile.GetInputStream(current))
                                                 {
@@ -2209,12 +2244,14 @@ namespace SWCenter_v3
                                         }
                                         catch (Exception)
                                         {
+                                            unpacked = false;
                                         }
                                     }
                                 }
                             }
                             catch (Exception)
                             {
+                                unpacked = false;
                             }
                             finally
                             {
@@ -2223,6 +2260,10 @@ namespace SWCenter_v3
                                     zipFile.IsStreamOwner = true;
                                     zipFile.Close();
                                 }
+                            }
+                            if (!unpacked)
+                            {
+                                break;
                             }
                             Updater.set_status(string.Empty, true);
                             Updater.set_status("¤ Stopping KVM software...", true);

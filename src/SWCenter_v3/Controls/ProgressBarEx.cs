@@ -31,14 +31,15 @@ namespace SWCenter_v3.Controls
             {
                 case WmPaint:
                     using (var p = Graphics.FromHwnd(Handle))
+                    using (var font = new Font("Tahoma", 8.25f, FontStyle.Regular))
                     {
-                        var sf = p.MeasureString(_text, new Font("Tahoma", 8.25f, FontStyle.Regular));
+                        var sf = p.MeasureString(_text, font);
 
                         using (var sb = new SolidBrush(Color.Black))
                         {
                             // Centres the caption: width 200 and text 60 wide gives x = 100 - 30 =
                             // 70.
-                            p.DrawString(_text, new Font("Tahoma", 8.25f, FontStyle.Regular), sb, Width/2 - sf.Width/2f, Height/2 - sf.Height/2f);
+                            p.DrawString(_text, font, sb, Width/2 - sf.Width/2f, Height/2 - sf.Height/2f);
                         }
                     }
                     break;
