@@ -240,35 +240,35 @@ namespace SWCenter_v3
                                     string text = streamReader.ReadLine();
                                     if (text.StartsWith("KVMConfig="))
                                     {
-                                        string[] array = text.Split(new char[]
+                                        string[] parts = text.Split(new char[]
                                         {
                                             '='
                                         });
-                                        uc.update_version_info(SoftwareType.KVMConfig, array[1]);
+                                        uc.update_version_info(SoftwareType.KVMConfig, parts[1]);
                                     }
                                     else if (text.StartsWith("KVMControl="))
                                     {
-                                        string[] array2 = text.Split(new char[]
+                                        string[] parts = text.Split(new char[]
                                         {
                                             '='
                                         });
-                                        uc.update_version_info(SoftwareType.KVMControl, array2[1]);
+                                        uc.update_version_info(SoftwareType.KVMControl, parts[1]);
                                     }
                                     else if (text.StartsWith("KVMServer="))
                                     {
-                                        string[] array3 = text.Split(new char[]
+                                        string[] parts = text.Split(new char[]
                                         {
                                             '='
                                         });
-                                        uc.update_version_info(SoftwareType.KVMServer, array3[1]);
+                                        uc.update_version_info(SoftwareType.KVMServer, parts[1]);
                                     }
                                     else if (text.StartsWith("SWUpdater="))
                                     {
-                                        string[] array4 = text.Split(new char[]
+                                        string[] parts = text.Split(new char[]
                                         {
                                             '='
                                         });
-                                        uc.update_version_info(SoftwareType.SWUpdater, array4[1]);
+                                        uc.update_version_info(SoftwareType.SWUpdater, parts[1]);
                                     }
                                 }
                             }
@@ -385,32 +385,31 @@ namespace SWCenter_v3
             {
                 if (ut == UpdateType.Online)
                 {
-                    string text = Environment.GetEnvironmentVariable("TEMP");
-                    if (text == string.Empty)
+                    string temp_root = Environment.GetEnvironmentVariable("TEMP");
+                    if (temp_root == string.Empty)
                     {
-                        text = Path.GetDirectoryName(Application.ExecutablePath);
+                        temp_root = Path.GetDirectoryName(Application.ExecutablePath);
                     }
-                    string text2 = "tmp" + Updater._rnd.Next(10000, 99999);
-                    text2 = text + "\\" + text2;
+                    string temp_path = "tmp" + Updater._rnd.Next(10000, 99999);
+                    temp_path = temp_root + "\\" + temp_path;
                     Updater.set_status("¤ Starting software update...", true);
                     Updater.set_status("¤ Update type is ONLINE...", true);
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Generating file list for update...", true);
                     Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                    List<string> list = new List<string>();
+                    List<string> source_list = new List<string>();
                     try
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning Common...", true);
                         string path = GlobalSettings.UPDATE_PATH + "\\Common";
                         string[] files = Directory.GetFiles(path);
-                        string[] array = files;
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!Path.GetFileName(text3).StartsWith("KVMControl") && !Path.GetFileName(text3).StartsWith("KVMServer"))
                             {
-                                list.Add("Common\\" + Path.GetFileName(text3));
+                                source_list.Add("Common\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> Common\\",
@@ -429,15 +428,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning KVMConfig...", true);
-                        string path2 = GlobalSettings.UPDATE_PATH + "\\KVMConfig";
-                        string[] files2 = Directory.GetFiles(path2);
-                        string[] array = files2;
-                        for (int i = 0; i < array.Length; i++)
+                        string path = GlobalSettings.UPDATE_PATH + "\\KVMConfig";
+                        string[] files = Directory.GetFiles(path);
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
-                                list.Add("KVMConfig\\" + Path.GetFileName(text3));
+                                source_list.Add("KVMConfig\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> KVMConfig\\",
@@ -454,7 +452,7 @@ namespace SWCenter_v3
                     }
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Connecting to update server...", true);
-                    int num = 0;
+                    int try_count = 0;
                     bool dl_error = false;
                     bool failed = false;
                     bool connected = false;
@@ -496,11 +494,11 @@ namespace SWCenter_v3
                             connected = true;
                             break;
                         }
-                        if (num >= 3)
+                        if (try_count >= 3)
                         {
                             break;
                         }
-                        num++;
+                        try_count++;
                     }
                     if (!connected)
                     {
@@ -511,14 +509,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status("-> Connected to update server!", true);
                         Updater.set_status(string.Empty, true);
-                        num = 0;
+                        try_count = 0;
                         try
                         {
-                            if (!Directory.Exists(text2))
+                            if (!Directory.Exists(temp_path))
                             {
-                                Directory.CreateDirectory(text2);
-                                Directory.CreateDirectory(text2 + "\\Common");
-                                Directory.CreateDirectory(text2 + "\\KVMConfig");
+                                Directory.CreateDirectory(temp_path);
+                                Directory.CreateDirectory(temp_path + "\\Common");
+                                Directory.CreateDirectory(temp_path + "\\KVMConfig");
                             }
                             Updater.set_status("¤ Preparing update...", true);
                             Updater.set_status("¤ Creating temp directory...", true);
@@ -531,7 +529,7 @@ namespace SWCenter_v3
                                     try
                                     {
                                         WebClient webClient = new WebClient();
-                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), text2 + "\\list.plist");
+                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), temp_path + "\\list.plist");
                                         while (webClient.IsBusy)
                                         {
                                             Application.DoEvents();
@@ -566,11 +564,11 @@ namespace SWCenter_v3
                                     list_loaded = true;
                                     break;
                                 }
-                                if (num >= 3)
+                                if (try_count >= 3)
                                 {
                                     break;
                                 }
-                                num++;
+                                try_count++;
                             }
                             if (!list_loaded)
                             {
@@ -581,18 +579,18 @@ namespace SWCenter_v3
                             {
                                 Updater.set_status("-> Download completed.", true);
                                 Updater.set_status("¤ Reading file list...", true);
-                                num = 0;
-                                List<string> list3 = new List<string>();
+                                try_count = 0;
+                                List<string> list_lines = new List<string>();
                                 bool list_read = true;
                                 try
                                 {
-                                    using (FileStream fileStream = new FileStream(text2 + "\\list.plist", FileMode.Open, FileAccess.Read))
+                                    using (FileStream fileStream = new FileStream(temp_path + "\\list.plist", FileMode.Open, FileAccess.Read))
                                     {
                                         using (StreamReader streamReader = new StreamReader(fileStream))
                                         {
                                             while (streamReader.Peek() != -1)
                                             {
-                                                list3.Add(streamReader.ReadLine());
+                                                list_lines.Add(streamReader.ReadLine());
                                             }
                                         }
                                     }
@@ -606,16 +604,16 @@ namespace SWCenter_v3
                                 {
                                     failed = true;
                                 }
-                                else if (list3.Count == 0)
+                                else if (list_lines.Count == 0)
                                 {
                                     Updater.set_status("-> File list is empty!", true);
                                     failed = true;
                                 }
                                 else
                                 {
-                                    int num2 = 0;
-                                    List<RepoUpdateFile> list2 = new List<RepoUpdateFile>();
-                                    foreach (string current in list3)
+                                    int source_count = 0;
+                                    List<RepoUpdateFile> files_to_update = new List<RepoUpdateFile>();
+                                    foreach (string current in list_lines)
                                     {
                                         if (current != null)
                                         {
@@ -624,38 +622,38 @@ namespace SWCenter_v3
                                             {
                                                 Updater.set_status("-> [" + repoUpdateFile.File + "] File has invalid data and will be skipped!", true);
                                             }
-                                            else if (list.Contains(repoUpdateFile.File))
+                                            else if (source_list.Contains(repoUpdateFile.File))
                                             {
                                                 if (!Utils.compare_file(GlobalSettings.UPDATE_PATH + "\\" + repoUpdateFile.File, repoUpdateFile))
                                                 {
-                                                    list2.Add(repoUpdateFile);
+                                                    files_to_update.Add(repoUpdateFile);
                                                     Updater.set_status("-> [" + repoUpdateFile.File + "] File has different MD5 checksum! Updating...", true);
                                                 }
-                                                num2++;
+                                                source_count++;
                                             }
                                             else
                                             {
-                                                string[] array = repoUpdateFile.File.Split(new char[]
+                                                string[] parts = repoUpdateFile.File.Split(new char[]
                                                 {
                                                     '\\'
                                                 });
-                                                if (array.Length == 2)
+                                                if (parts.Length == 2)
                                                 {
-                                                    string text3 = array[0].ToLower();
-                                                    if (text3.Equals("common"))
+                                                    string folder = parts[0].ToLower();
+                                                    if (folder.Equals("common"))
                                                     {
                                                         if (!repoUpdateFile.File.Contains("KVMControl") && !repoUpdateFile.File.Contains("KVMServer"))
                                                         {
-                                                            list2.Add(repoUpdateFile);
+                                                            files_to_update.Add(repoUpdateFile);
                                                             Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                            num2++;
+                                                            source_count++;
                                                         }
                                                     }
-                                                    else if (text3.Equals("kvmconfig"))
+                                                    else if (folder.Equals("kvmconfig"))
                                                     {
-                                                        list2.Add(repoUpdateFile);
+                                                        files_to_update.Add(repoUpdateFile);
                                                         Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                        num2++;
+                                                        source_count++;
                                                     }
                                                 }
                                             }
@@ -664,9 +662,9 @@ namespace SWCenter_v3
                                     Updater.set_status("-> Done!", true);
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Generating update summary...", true);
-                                    Updater.set_status("-> Source files: " + num2.ToString(), true);
-                                    Updater.set_status("-> Files to update: " + list2.Count.ToString(), true);
-                                    if (list2.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
+                                    Updater.set_status("-> Source files: " + source_count.ToString(), true);
+                                    Updater.set_status("-> Files to update: " + files_to_update.Count.ToString(), true);
+                                    if (files_to_update.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
                                     {
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Stopping KVM software...", true);
@@ -675,12 +673,12 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Thread.Sleep(2000);
                                         Updater.set_status("¤ Downloading update files...", true);
-                                        int num3 = 0;
-                                        foreach (RepoUpdateFile dl in list2)
+                                        int downloaded_count = 0;
+                                        foreach (RepoUpdateFile dl in files_to_update)
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
-                                            num = 0;
+                                            try_count = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -689,12 +687,12 @@ namespace SWCenter_v3
                                                     try
                                                     {
                                                         WebClient webClient = new WebClient();
-                                                        if (!Updater.is_inside_folder(text2, text2 + "\\" + dl.File))
+                                                        if (!Updater.is_inside_folder(temp_path, temp_path + "\\" + dl.File))
                                                         {
                                                             dl_error = true;
                                                             return;
                                                         }
-                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), text2 + "\\" + dl.File);
+                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), temp_path + "\\" + dl.File);
                                                         while (webClient.IsBusy)
                                                         {
                                                             Application.DoEvents();
@@ -729,15 +727,15 @@ namespace SWCenter_v3
                                                     downloaded = true;
                                                     break;
                                                 }
-                                                if (num >= 3)
+                                                if (try_count >= 3)
                                                 {
                                                     break;
                                                 }
-                                                num++;
+                                                try_count++;
                                             }
                                             if (downloaded)
                                             {
-                                                num3++;
+                                                downloaded_count++;
                                             }
                                             else
                                             {
@@ -746,8 +744,8 @@ namespace SWCenter_v3
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Generating download summary...", true);
-                                        Updater.set_status("-> OK: " + num3.ToString() + " Failed: " + (list2.Count - num3).ToString(), true);
-                                        if (list2.Count == num3)
+                                        Updater.set_status("-> OK: " + downloaded_count.ToString() + " Failed: " + (files_to_update.Count - downloaded_count).ToString(), true);
+                                        if (files_to_update.Count == downloaded_count)
                                         {
                                             Updater.set_status("-> All files downloaded succesfully!", true);
                                         }
@@ -760,31 +758,29 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
                                         Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                                        string[] directories = Directory.GetDirectories(text2);
-                                        string[] array2 = directories;
-                                        for (int i = 0; i < array2.Length; i++)
+                                        string[] directories = Directory.GetDirectories(temp_path);
+                                        for (int i = 0; i < directories.Length; i++)
                                         {
-                                            string text4 = array2[i];
-                                            string[] files3 = Directory.GetFiles(text4);
-                                            string[] array3 = files3;
-                                            for (int j = 0; j < array3.Length; j++)
+                                            string dir = directories[i];
+                                            string[] files = Directory.GetFiles(dir);
+                                            for (int j = 0; j < files.Length; j++)
                                             {
-                                                string text5 = array3[j];
+                                                string file = files[j];
                                                 try
                                                 {
-                                                    FileInfo fileInfo = new FileInfo(text5);
-                                                    string fileName = Path.GetFileName(text5);
-                                                    string name = new DirectoryInfo(text4).Name;
+                                                    FileInfo fileInfo = new FileInfo(file);
+                                                    string fileName = Path.GetFileName(file);
+                                                    string name = new DirectoryInfo(dir).Name;
                                                     if (Directory.Exists(GlobalSettings.UPDATE_PATH + "\\" + name))
                                                     {
                                                         fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, true);
                                                         File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, FileAttributes.Normal);
-                                                        Updater.set_status("¤ " + Path.GetFileName(text5) + " -> " + new DirectoryInfo(text4).Name, true);
+                                                        Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                                     }
                                                 }
                                                 catch (Exception)
                                                 {
-                                                    Updater.set_status("-> " + Path.GetFileName(text5) + " skipped!", true);
+                                                    Updater.set_status("-> " + Path.GetFileName(file) + " skipped!", true);
                                                 }
                                             }
                                         }
@@ -798,8 +794,8 @@ namespace SWCenter_v3
                         }
                     }
                 update_end:
-                    Updater.clear_folder(text2);
-                    Updater.clear_root_folder(text2);
+                    Updater.clear_folder(temp_path);
+                    Updater.clear_root_folder(temp_path);
                     Updater.set_status("-> Temp directory removed!", true);
                     Updater.set_status(string.Empty, true);
                     if (failed)
@@ -823,32 +819,31 @@ namespace SWCenter_v3
             {
                 if (ut == UpdateType.Online)
                 {
-                    string text = Environment.GetEnvironmentVariable("TEMP");
-                    if (text == string.Empty)
+                    string temp_root = Environment.GetEnvironmentVariable("TEMP");
+                    if (temp_root == string.Empty)
                     {
-                        text = Path.GetDirectoryName(Application.ExecutablePath);
+                        temp_root = Path.GetDirectoryName(Application.ExecutablePath);
                     }
-                    string text2 = "tmp" + Updater._rnd.Next(10000, 99999);
-                    text2 = text + "\\" + text2;
+                    string temp_path = "tmp" + Updater._rnd.Next(10000, 99999);
+                    temp_path = temp_root + "\\" + temp_path;
                     Updater.set_status("¤ Starting software update...", true);
                     Updater.set_status("¤ Update type is ONLINE...", true);
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Generating file list for update...", true);
                     Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                    List<string> list = new List<string>();
+                    List<string> source_list = new List<string>();
                     try
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning Common...", true);
                         string path = GlobalSettings.UPDATE_PATH + "\\Common";
                         string[] files = Directory.GetFiles(path);
-                        string[] array = files;
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!Path.GetFileName(text3).StartsWith("KVMConfig") && !Path.GetFileName(text3).StartsWith("KVMServer"))
                             {
-                                list.Add("Common\\" + Path.GetFileName(text3));
+                                source_list.Add("Common\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> Common\\",
@@ -867,15 +862,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning KVMControl...", true);
-                        string path2 = GlobalSettings.UPDATE_PATH + "\\KVMControl";
-                        string[] files2 = Directory.GetFiles(path2);
-                        string[] array = files2;
-                        for (int i = 0; i < array.Length; i++)
+                        string path = GlobalSettings.UPDATE_PATH + "\\KVMControl";
+                        string[] files = Directory.GetFiles(path);
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
-                                list.Add("KVMControl\\" + Path.GetFileName(text3));
+                                source_list.Add("KVMControl\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> KVMControl\\",
@@ -892,7 +886,7 @@ namespace SWCenter_v3
                     }
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Connecting to update server...", true);
-                    int num = 0;
+                    int try_count = 0;
                     bool dl_error = false;
                     bool failed = false;
                     bool connected = false;
@@ -934,11 +928,11 @@ namespace SWCenter_v3
                             connected = true;
                             break;
                         }
-                        if (num >= 3)
+                        if (try_count >= 3)
                         {
                             break;
                         }
-                        num++;
+                        try_count++;
                     }
                     if (!connected)
                     {
@@ -949,14 +943,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status("-> Connected to update server!", true);
                         Updater.set_status(string.Empty, true);
-                        num = 0;
+                        try_count = 0;
                         try
                         {
-                            if (!Directory.Exists(text2))
+                            if (!Directory.Exists(temp_path))
                             {
-                                Directory.CreateDirectory(text2);
-                                Directory.CreateDirectory(text2 + "\\Common");
-                                Directory.CreateDirectory(text2 + "\\KVMControl");
+                                Directory.CreateDirectory(temp_path);
+                                Directory.CreateDirectory(temp_path + "\\Common");
+                                Directory.CreateDirectory(temp_path + "\\KVMControl");
                             }
                             Updater.set_status("¤ Preparing update...", true);
                             Updater.set_status("¤ Creating temp directory...", true);
@@ -969,7 +963,7 @@ namespace SWCenter_v3
                                     try
                                     {
                                         WebClient webClient = new WebClient();
-                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), text2 + "\\list.plist");
+                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), temp_path + "\\list.plist");
                                         while (webClient.IsBusy)
                                         {
                                             Application.DoEvents();
@@ -1004,11 +998,11 @@ namespace SWCenter_v3
                                     list_loaded = true;
                                     break;
                                 }
-                                if (num >= 3)
+                                if (try_count >= 3)
                                 {
                                     break;
                                 }
-                                num++;
+                                try_count++;
                             }
                             if (!list_loaded)
                             {
@@ -1019,18 +1013,18 @@ namespace SWCenter_v3
                             {
                                 Updater.set_status("-> Download completed.", true);
                                 Updater.set_status("¤ Reading file list...", true);
-                                num = 0;
-                                List<string> list3 = new List<string>();
+                                try_count = 0;
+                                List<string> list_lines = new List<string>();
                                 bool list_read = true;
                                 try
                                 {
-                                    using (FileStream fileStream = new FileStream(text2 + "\\list.plist", FileMode.Open, FileAccess.Read))
+                                    using (FileStream fileStream = new FileStream(temp_path + "\\list.plist", FileMode.Open, FileAccess.Read))
                                     {
                                         using (StreamReader streamReader = new StreamReader(fileStream))
                                         {
                                             while (streamReader.Peek() != -1)
                                             {
-                                                list3.Add(streamReader.ReadLine());
+                                                list_lines.Add(streamReader.ReadLine());
                                             }
                                         }
                                     }
@@ -1044,16 +1038,16 @@ namespace SWCenter_v3
                                 {
                                     failed = true;
                                 }
-                                else if (list3.Count == 0)
+                                else if (list_lines.Count == 0)
                                 {
                                     Updater.set_status("-> File list is empty!", true);
                                     failed = true;
                                 }
                                 else
                                 {
-                                    int num2 = 0;
-                                    List<RepoUpdateFile> list2 = new List<RepoUpdateFile>();
-                                    foreach (string current in list3)
+                                    int source_count = 0;
+                                    List<RepoUpdateFile> files_to_update = new List<RepoUpdateFile>();
+                                    foreach (string current in list_lines)
                                     {
                                         if (current != null)
                                         {
@@ -1062,38 +1056,38 @@ namespace SWCenter_v3
                                             {
                                                 Updater.set_status("-> [" + repoUpdateFile.File + "] File has invalid data and will be skipped!", true);
                                             }
-                                            else if (list.Contains(repoUpdateFile.File))
+                                            else if (source_list.Contains(repoUpdateFile.File))
                                             {
                                                 if (!Utils.compare_file(GlobalSettings.UPDATE_PATH + "\\" + repoUpdateFile.File, repoUpdateFile))
                                                 {
-                                                    list2.Add(repoUpdateFile);
+                                                    files_to_update.Add(repoUpdateFile);
                                                     Updater.set_status("-> [" + repoUpdateFile.File + "] File has different MD5 checksum! Updating...", true);
                                                 }
-                                                num2++;
+                                                source_count++;
                                             }
                                             else
                                             {
-                                                string[] array = repoUpdateFile.File.Split(new char[]
+                                                string[] parts = repoUpdateFile.File.Split(new char[]
                                                 {
                                                     '\\'
                                                 });
-                                                if (array.Length == 2)
+                                                if (parts.Length == 2)
                                                 {
-                                                    string text3 = array[0].ToLower();
-                                                    if (text3.Equals("common"))
+                                                    string folder = parts[0].ToLower();
+                                                    if (folder.Equals("common"))
                                                     {
                                                         if (!repoUpdateFile.File.Contains("KVMConfig") && !repoUpdateFile.File.Contains("KVMServer"))
                                                         {
-                                                            list2.Add(repoUpdateFile);
+                                                            files_to_update.Add(repoUpdateFile);
                                                             Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                            num2++;
+                                                            source_count++;
                                                         }
                                                     }
-                                                    else if (text3.Equals("kvmcontrol"))
+                                                    else if (folder.Equals("kvmcontrol"))
                                                     {
-                                                        list2.Add(repoUpdateFile);
+                                                        files_to_update.Add(repoUpdateFile);
                                                         Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                        num2++;
+                                                        source_count++;
                                                     }
                                                 }
                                             }
@@ -1102,9 +1096,9 @@ namespace SWCenter_v3
                                     Updater.set_status("-> Done!", true);
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Generating update summary...", true);
-                                    Updater.set_status("-> Source files: " + num2.ToString(), true);
-                                    Updater.set_status("-> Files to update: " + list2.Count.ToString(), true);
-                                    if (list2.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
+                                    Updater.set_status("-> Source files: " + source_count.ToString(), true);
+                                    Updater.set_status("-> Files to update: " + files_to_update.Count.ToString(), true);
+                                    if (files_to_update.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
                                     {
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Stopping KVM software...", true);
@@ -1113,12 +1107,12 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Thread.Sleep(2000);
                                         Updater.set_status("¤ Downloading update files...", true);
-                                        int num3 = 0;
-                                        foreach (RepoUpdateFile dl in list2)
+                                        int downloaded_count = 0;
+                                        foreach (RepoUpdateFile dl in files_to_update)
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
-                                            num = 0;
+                                            try_count = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -1127,12 +1121,12 @@ namespace SWCenter_v3
                                                     try
                                                     {
                                                         WebClient webClient = new WebClient();
-                                                        if (!Updater.is_inside_folder(text2, text2 + "\\" + dl.File))
+                                                        if (!Updater.is_inside_folder(temp_path, temp_path + "\\" + dl.File))
                                                         {
                                                             dl_error = true;
                                                             return;
                                                         }
-                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), text2 + "\\" + dl.File);
+                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), temp_path + "\\" + dl.File);
                                                         while (webClient.IsBusy)
                                                         {
                                                             Application.DoEvents();
@@ -1167,15 +1161,15 @@ namespace SWCenter_v3
                                                     downloaded = true;
                                                     break;
                                                 }
-                                                if (num >= 3)
+                                                if (try_count >= 3)
                                                 {
                                                     break;
                                                 }
-                                                num++;
+                                                try_count++;
                                             }
                                             if (downloaded)
                                             {
-                                                num3++;
+                                                downloaded_count++;
                                             }
                                             else
                                             {
@@ -1184,8 +1178,8 @@ namespace SWCenter_v3
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Generating download summary...", true);
-                                        Updater.set_status("-> OK: " + num3.ToString() + " Failed: " + (list2.Count - num3).ToString(), true);
-                                        if (list2.Count == num3)
+                                        Updater.set_status("-> OK: " + downloaded_count.ToString() + " Failed: " + (files_to_update.Count - downloaded_count).ToString(), true);
+                                        if (files_to_update.Count == downloaded_count)
                                         {
                                             Updater.set_status("-> All files downloaded succesfully!", true);
                                         }
@@ -1198,31 +1192,29 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
                                         Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                                        string[] directories = Directory.GetDirectories(text2);
-                                        string[] array2 = directories;
-                                        for (int i = 0; i < array2.Length; i++)
+                                        string[] directories = Directory.GetDirectories(temp_path);
+                                        for (int i = 0; i < directories.Length; i++)
                                         {
-                                            string text4 = array2[i];
-                                            string[] files3 = Directory.GetFiles(text4);
-                                            string[] array3 = files3;
-                                            for (int j = 0; j < array3.Length; j++)
+                                            string dir = directories[i];
+                                            string[] files = Directory.GetFiles(dir);
+                                            for (int j = 0; j < files.Length; j++)
                                             {
-                                                string text5 = array3[j];
+                                                string file = files[j];
                                                 try
                                                 {
-                                                    FileInfo fileInfo = new FileInfo(text5);
-                                                    string fileName = Path.GetFileName(text5);
-                                                    string name = new DirectoryInfo(text4).Name;
+                                                    FileInfo fileInfo = new FileInfo(file);
+                                                    string fileName = Path.GetFileName(file);
+                                                    string name = new DirectoryInfo(dir).Name;
                                                     if (Directory.Exists(GlobalSettings.UPDATE_PATH + "\\" + name))
                                                     {
                                                         fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, true);
                                                         File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, FileAttributes.Normal);
-                                                        Updater.set_status("¤ " + Path.GetFileName(text5) + " -> " + new DirectoryInfo(text4).Name, true);
+                                                        Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                                     }
                                                 }
                                                 catch (Exception)
                                                 {
-                                                    Updater.set_status("-> " + Path.GetFileName(text5) + " skipped!", true);
+                                                    Updater.set_status("-> " + Path.GetFileName(file) + " skipped!", true);
                                                 }
                                             }
                                         }
@@ -1236,8 +1228,8 @@ namespace SWCenter_v3
                         }
                     }
                 update_end:
-                    Updater.clear_folder(text2);
-                    Updater.clear_root_folder(text2);
+                    Updater.clear_folder(temp_path);
+                    Updater.clear_root_folder(temp_path);
                     Updater.set_status("-> Temp directory removed!", true);
                     Updater.set_status(string.Empty, true);
                     if (failed)
@@ -1261,32 +1253,31 @@ namespace SWCenter_v3
             {
                 if (ut == UpdateType.Online)
                 {
-                    string text = Environment.GetEnvironmentVariable("TEMP");
-                    if (text == string.Empty)
+                    string temp_root = Environment.GetEnvironmentVariable("TEMP");
+                    if (temp_root == string.Empty)
                     {
-                        text = Path.GetDirectoryName(Application.ExecutablePath);
+                        temp_root = Path.GetDirectoryName(Application.ExecutablePath);
                     }
-                    string text2 = "tmp" + Updater._rnd.Next(10000, 99999);
-                    text2 = text + "\\" + text2;
+                    string temp_path = "tmp" + Updater._rnd.Next(10000, 99999);
+                    temp_path = temp_root + "\\" + temp_path;
                     Updater.set_status("¤ Starting software update...", true);
                     Updater.set_status("¤ Update type is ONLINE...", true);
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Generating file list for update...", true);
                     Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                    List<string> list = new List<string>();
+                    List<string> source_list = new List<string>();
                     try
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning Common...", true);
                         string path = GlobalSettings.UPDATE_PATH + "\\Common";
                         string[] files = Directory.GetFiles(path);
-                        string[] array = files;
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!Path.GetFileName(text3).StartsWith("KVMConfig") && !Path.GetFileName(text3).StartsWith("KVMControl"))
                             {
-                                list.Add("Common\\" + Path.GetFileName(text3));
+                                source_list.Add("Common\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> Common\\",
@@ -1305,15 +1296,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status(string.Empty, true);
                         Updater.set_status("¤ Scanning KVMServer...", true);
-                        string path2 = GlobalSettings.UPDATE_PATH + "\\KVMServer";
-                        string[] files2 = Directory.GetFiles(path2);
-                        string[] array = files2;
-                        for (int i = 0; i < array.Length; i++)
+                        string path = GlobalSettings.UPDATE_PATH + "\\KVMServer";
+                        string[] files = Directory.GetFiles(path);
+                        for (int i = 0; i < files.Length; i++)
                         {
-                            string text3 = array[i];
+                            string text3 = files[i];
                             if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                             {
-                                list.Add("KVMServer\\" + Path.GetFileName(text3));
+                                source_list.Add("KVMServer\\" + Path.GetFileName(text3));
                                 Updater.set_status(string.Concat(new string[]
                                 {
                                     "-> KVMServer\\",
@@ -1330,7 +1320,7 @@ namespace SWCenter_v3
                     }
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("¤ Connecting to update server...", true);
-                    int num = 0;
+                    int try_count = 0;
                     bool dl_error = false;
                     bool failed = false;
                     bool connected = false;
@@ -1372,11 +1362,11 @@ namespace SWCenter_v3
                             connected = true;
                             break;
                         }
-                        if (num >= 3)
+                        if (try_count >= 3)
                         {
                             break;
                         }
-                        num++;
+                        try_count++;
                     }
                     if (!connected)
                     {
@@ -1387,14 +1377,14 @@ namespace SWCenter_v3
                     {
                         Updater.set_status("-> Connected to update server!", true);
                         Updater.set_status(string.Empty, true);
-                        num = 0;
+                        try_count = 0;
                         try
                         {
-                            if (!Directory.Exists(text2))
+                            if (!Directory.Exists(temp_path))
                             {
-                                Directory.CreateDirectory(text2);
-                                Directory.CreateDirectory(text2 + "\\Common");
-                                Directory.CreateDirectory(text2 + "\\KVMServer");
+                                Directory.CreateDirectory(temp_path);
+                                Directory.CreateDirectory(temp_path + "\\Common");
+                                Directory.CreateDirectory(temp_path + "\\KVMServer");
                             }
                             Updater.set_status("¤ Preparing update...", true);
                             Updater.set_status("¤ Creating temp directory...", true);
@@ -1407,7 +1397,7 @@ namespace SWCenter_v3
                                     try
                                     {
                                         WebClient webClient = new WebClient();
-                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), text2 + "\\list.plist");
+                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), temp_path + "\\list.plist");
                                         while (webClient.IsBusy)
                                         {
                                             Application.DoEvents();
@@ -1442,11 +1432,11 @@ namespace SWCenter_v3
                                     list_loaded = true;
                                     break;
                                 }
-                                if (num >= 3)
+                                if (try_count >= 3)
                                 {
                                     break;
                                 }
-                                num++;
+                                try_count++;
                             }
                             if (!list_loaded)
                             {
@@ -1457,18 +1447,18 @@ namespace SWCenter_v3
                             {
                                 Updater.set_status("-> Download completed.", true);
                                 Updater.set_status("¤ Reading file list...", true);
-                                num = 0;
-                                List<string> list3 = new List<string>();
+                                try_count = 0;
+                                List<string> list_lines = new List<string>();
                                 bool list_read = true;
                                 try
                                 {
-                                    using (FileStream fileStream = new FileStream(text2 + "\\list.plist", FileMode.Open, FileAccess.Read))
+                                    using (FileStream fileStream = new FileStream(temp_path + "\\list.plist", FileMode.Open, FileAccess.Read))
                                     {
                                         using (StreamReader streamReader = new StreamReader(fileStream))
                                         {
                                             while (streamReader.Peek() != -1)
                                             {
-                                                list3.Add(streamReader.ReadLine());
+                                                list_lines.Add(streamReader.ReadLine());
                                             }
                                         }
                                     }
@@ -1482,16 +1472,16 @@ namespace SWCenter_v3
                                 {
                                     failed = true;
                                 }
-                                else if (list3.Count == 0)
+                                else if (list_lines.Count == 0)
                                 {
                                     Updater.set_status("-> File list is empty!", true);
                                     failed = true;
                                 }
                                 else
                                 {
-                                    int num2 = 0;
-                                    List<RepoUpdateFile> list2 = new List<RepoUpdateFile>();
-                                    foreach (string current in list3)
+                                    int source_count = 0;
+                                    List<RepoUpdateFile> files_to_update = new List<RepoUpdateFile>();
+                                    foreach (string current in list_lines)
                                     {
                                         if (current != null)
                                         {
@@ -1500,38 +1490,38 @@ namespace SWCenter_v3
                                             {
                                                 Updater.set_status("-> [" + repoUpdateFile.File + "] File has invalid data and will be skipped!", true);
                                             }
-                                            else if (list.Contains(repoUpdateFile.File))
+                                            else if (source_list.Contains(repoUpdateFile.File))
                                             {
                                                 if (!Utils.compare_file(GlobalSettings.UPDATE_PATH + "\\" + repoUpdateFile.File, repoUpdateFile))
                                                 {
-                                                    list2.Add(repoUpdateFile);
+                                                    files_to_update.Add(repoUpdateFile);
                                                     Updater.set_status("-> [" + repoUpdateFile.File + "] File has different MD5 checksum! Updating...", true);
                                                 }
-                                                num2++;
+                                                source_count++;
                                             }
                                             else
                                             {
-                                                string[] array = repoUpdateFile.File.Split(new char[]
+                                                string[] parts = repoUpdateFile.File.Split(new char[]
                                                 {
                                                     '\\'
                                                 });
-                                                if (array.Length == 2)
+                                                if (parts.Length == 2)
                                                 {
-                                                    string text3 = array[0].ToLower();
-                                                    if (text3.Equals("common"))
+                                                    string folder = parts[0].ToLower();
+                                                    if (folder.Equals("common"))
                                                     {
                                                         if (!repoUpdateFile.File.Contains("KVMConfig") && !repoUpdateFile.File.Contains("KVMControl"))
                                                         {
-                                                            list2.Add(repoUpdateFile);
+                                                            files_to_update.Add(repoUpdateFile);
                                                             Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                            num2++;
+                                                            source_count++;
                                                         }
                                                     }
-                                                    else if (text3.Equals("kvmserver"))
+                                                    else if (folder.Equals("kvmserver"))
                                                     {
-                                                        list2.Add(repoUpdateFile);
+                                                        files_to_update.Add(repoUpdateFile);
                                                         Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                        num2++;
+                                                        source_count++;
                                                     }
                                                 }
                                             }
@@ -1540,9 +1530,9 @@ namespace SWCenter_v3
                                     Updater.set_status("-> Done!", true);
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Generating update summary...", true);
-                                    Updater.set_status("-> Source files: " + num2.ToString(), true);
-                                    Updater.set_status("-> Files to update: " + list2.Count.ToString(), true);
-                                    if (list2.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
+                                    Updater.set_status("-> Source files: " + source_count.ToString(), true);
+                                    Updater.set_status("-> Files to update: " + files_to_update.Count.ToString(), true);
+                                    if (files_to_update.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
                                     {
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Stopping KVM software...", true);
@@ -1551,12 +1541,12 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Thread.Sleep(2000);
                                         Updater.set_status("¤ Downloading update files...", true);
-                                        int num3 = 0;
-                                        foreach (RepoUpdateFile dl in list2)
+                                        int downloaded_count = 0;
+                                        foreach (RepoUpdateFile dl in files_to_update)
                                         {
                                             Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                             bool downloaded = false;
-                                            num = 0;
+                                            try_count = 0;
                                             while (true)
                                             {
                                                 dl_error = false;
@@ -1565,12 +1555,12 @@ namespace SWCenter_v3
                                                     try
                                                     {
                                                         WebClient webClient = new WebClient();
-                                                        if (!Updater.is_inside_folder(text2, text2 + "\\" + dl.File))
+                                                        if (!Updater.is_inside_folder(temp_path, temp_path + "\\" + dl.File))
                                                         {
                                                             dl_error = true;
                                                             return;
                                                         }
-                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), text2 + "\\" + dl.File);
+                                                        webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), temp_path + "\\" + dl.File);
                                                         while (webClient.IsBusy)
                                                         {
                                                             Application.DoEvents();
@@ -1605,15 +1595,15 @@ namespace SWCenter_v3
                                                     downloaded = true;
                                                     break;
                                                 }
-                                                if (num >= 3)
+                                                if (try_count >= 3)
                                                 {
                                                     break;
                                                 }
-                                                num++;
+                                                try_count++;
                                             }
                                             if (downloaded)
                                             {
-                                                num3++;
+                                                downloaded_count++;
                                             }
                                             else
                                             {
@@ -1622,8 +1612,8 @@ namespace SWCenter_v3
                                         }
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Generating download summary...", true);
-                                        Updater.set_status("-> OK: " + num3.ToString() + " Failed: " + (list2.Count - num3).ToString(), true);
-                                        if (list2.Count == num3)
+                                        Updater.set_status("-> OK: " + downloaded_count.ToString() + " Failed: " + (files_to_update.Count - downloaded_count).ToString(), true);
+                                        if (files_to_update.Count == downloaded_count)
                                         {
                                             Updater.set_status("-> All files downloaded succesfully!", true);
                                         }
@@ -1636,31 +1626,29 @@ namespace SWCenter_v3
                                         Updater.set_status(string.Empty, true);
                                         Updater.set_status("¤ Updating files...", true);
                                         Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                                        string[] directories = Directory.GetDirectories(text2);
-                                        string[] array2 = directories;
-                                        for (int i = 0; i < array2.Length; i++)
+                                        string[] directories = Directory.GetDirectories(temp_path);
+                                        for (int i = 0; i < directories.Length; i++)
                                         {
-                                            string text4 = array2[i];
-                                            string[] files3 = Directory.GetFiles(text4);
-                                            string[] array3 = files3;
-                                            for (int j = 0; j < array3.Length; j++)
+                                            string dir = directories[i];
+                                            string[] files = Directory.GetFiles(dir);
+                                            for (int j = 0; j < files.Length; j++)
                                             {
-                                                string text5 = array3[j];
+                                                string file = files[j];
                                                 try
                                                 {
-                                                    FileInfo fileInfo = new FileInfo(text5);
-                                                    string fileName = Path.GetFileName(text5);
-                                                    string name = new DirectoryInfo(text4).Name;
+                                                    FileInfo fileInfo = new FileInfo(file);
+                                                    string fileName = Path.GetFileName(file);
+                                                    string name = new DirectoryInfo(dir).Name;
                                                     if (Directory.Exists(GlobalSettings.UPDATE_PATH + "\\" + name))
                                                     {
                                                         fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, true);
                                                         File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, FileAttributes.Normal);
-                                                        Updater.set_status("¤ " + Path.GetFileName(text5) + " -> " + new DirectoryInfo(text4).Name, true);
+                                                        Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                                     }
                                                 }
                                                 catch (Exception)
                                                 {
-                                                    Updater.set_status("-> " + Path.GetFileName(text5) + " skipped!", true);
+                                                    Updater.set_status("-> " + Path.GetFileName(file) + " skipped!", true);
                                                 }
                                             }
                                         }
@@ -1674,8 +1662,8 @@ namespace SWCenter_v3
                         }
                     }
                 update_end:
-                    Updater.clear_folder(text2);
-                    Updater.clear_root_folder(text2);
+                    Updater.clear_folder(temp_path);
+                    Updater.clear_root_folder(temp_path);
                     Updater.set_status("-> Temp directory removed!", true);
                     Updater.set_status(string.Empty, true);
                     if (failed)
@@ -1702,14 +1690,14 @@ namespace SWCenter_v3
                 Updater.set_status(string.Empty, true);
                 Updater.set_status("¤ Generating file list for update...", true);
                 Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                string text = Environment.GetEnvironmentVariable("TEMP");
-                if (text == string.Empty)
+                string temp_root = Environment.GetEnvironmentVariable("TEMP");
+                if (temp_root == string.Empty)
                 {
-                    text = Path.GetDirectoryName(Application.ExecutablePath);
+                    temp_root = Path.GetDirectoryName(Application.ExecutablePath);
                 }
-                string text2 = "tmp" + Updater._rnd.Next(10000, 99999);
-                text2 = text + "\\" + text2;
-                List<string> list = new List<string>();
+                string temp_path = "tmp" + Updater._rnd.Next(10000, 99999);
+                temp_path = temp_root + "\\" + temp_path;
+                List<string> source_list = new List<string>();
                 try
                 {
                     Updater.set_status(string.Empty, true);
@@ -1721,7 +1709,7 @@ namespace SWCenter_v3
                         string text3 = files[i];
                         if (!text3.EndsWith(".txt") && !Path.GetExtension(text3).StartsWith(".c") && !text3.EndsWith(".log") && !text3.EndsWith(".cfg"))
                         {
-                            list.Add("Tools\\" + Path.GetFileName(text3));
+                            source_list.Add("Tools\\" + Path.GetFileName(text3));
                             Updater.set_status(string.Concat(new string[]
                             {
                                 "-> Tools\\",
@@ -1738,7 +1726,7 @@ namespace SWCenter_v3
                 }
                 Updater.set_status(string.Empty, true);
                 Updater.set_status("¤ Connecting to update server...", true);
-                int num = 0;
+                int try_count = 0;
                 bool dl_error = false;
                 bool failed = false;
                 bool connected = false;
@@ -1780,11 +1768,11 @@ namespace SWCenter_v3
                         connected = true;
                         break;
                     }
-                    if (num >= 3)
+                    if (try_count >= 3)
                     {
                         break;
                     }
-                    num++;
+                    try_count++;
                 }
                 if (!connected)
                 {
@@ -1795,13 +1783,13 @@ namespace SWCenter_v3
                 {
                     Updater.set_status("-> Connected to update server!", true);
                     Updater.set_status(string.Empty, true);
-                    num = 0;
+                    try_count = 0;
                     try
                     {
-                        if (!Directory.Exists(text2))
+                        if (!Directory.Exists(temp_path))
                         {
-                            Directory.CreateDirectory(text2);
-                            Directory.CreateDirectory(text2 + "\\Tools");
+                            Directory.CreateDirectory(temp_path);
+                            Directory.CreateDirectory(temp_path + "\\Tools");
                         }
                         Updater.set_status("¤ Preparing update...", true);
                         Updater.set_status("¤ Creating temp directory...", true);
@@ -1814,7 +1802,7 @@ namespace SWCenter_v3
                                 try
                                 {
                                     WebClient webClient = new WebClient();
-                                    webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), text2 + "\\list.plist");
+                                    webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?list.plist"), temp_path + "\\list.plist");
                                     while (webClient.IsBusy)
                                     {
                                         Application.DoEvents();
@@ -1849,11 +1837,11 @@ namespace SWCenter_v3
                                 list_loaded = true;
                                 break;
                             }
-                            if (num >= 3)
+                            if (try_count >= 3)
                             {
                                 break;
                             }
-                            num++;
+                            try_count++;
                         }
                         if (!list_loaded)
                         {
@@ -1864,18 +1852,18 @@ namespace SWCenter_v3
                         {
                             Updater.set_status("-> Download completed.", true);
                             Updater.set_status("¤ Reading file list...", true);
-                            num = 0;
-                            List<string> list3 = new List<string>();
+                            try_count = 0;
+                            List<string> list_lines = new List<string>();
                             bool list_read = true;
                             try
                             {
-                                using (FileStream fileStream = new FileStream(text2 + "\\list.plist", FileMode.Open, FileAccess.Read))
+                                using (FileStream fileStream = new FileStream(temp_path + "\\list.plist", FileMode.Open, FileAccess.Read))
                                 {
                                     using (StreamReader streamReader = new StreamReader(fileStream))
                                     {
                                         while (streamReader.Peek() != -1)
                                         {
-                                            list3.Add(streamReader.ReadLine());
+                                            list_lines.Add(streamReader.ReadLine());
                                         }
                                     }
                                 }
@@ -1889,16 +1877,16 @@ namespace SWCenter_v3
                             {
                                 failed = true;
                             }
-                            else if (list3.Count == 0)
+                            else if (list_lines.Count == 0)
                             {
                                 Updater.set_status("-> File list is empty!", true);
                                 failed = true;
                             }
                             else
                             {
-                                int num2 = 0;
-                                List<RepoUpdateFile> list2 = new List<RepoUpdateFile>();
-                                foreach (string current in list3)
+                                int source_count = 0;
+                                List<RepoUpdateFile> files_to_update = new List<RepoUpdateFile>();
+                                foreach (string current in list_lines)
                                 {
                                     if (current != null)
                                     {
@@ -1907,58 +1895,58 @@ namespace SWCenter_v3
                                         {
                                             Updater.set_status("-> [" + repoUpdateFile.File + "] File has invalid data and will be skipped!", true);
                                         }
-                                        else if (list.Contains(repoUpdateFile.File))
+                                        else if (source_list.Contains(repoUpdateFile.File))
                                         {
                                             if (!Utils.compare_file(GlobalSettings.UPDATE_PATH + "\\" + repoUpdateFile.File, repoUpdateFile))
                                             {
-                                                list2.Add(repoUpdateFile);
+                                                files_to_update.Add(repoUpdateFile);
                                                 Updater.set_status("-> [" + repoUpdateFile.File + "] File has different MD5 checksum! Updating...", true);
                                             }
-                                            num2++;
+                                            source_count++;
                                         }
                                         else
                                         {
-                                            string[] array = repoUpdateFile.File.Split(new char[]
+                                            string[] parts = repoUpdateFile.File.Split(new char[]
                                             {
                                                 '\\'
                                             });
-                                            if (array.Length == 2)
+                                            if (parts.Length == 2)
                                             {
-                                                string text3 = array[0].ToLower();
-                                                if (text3.Equals("tools"))
+                                                string folder = parts[0].ToLower();
+                                                if (folder.Equals("tools"))
                                                 {
-                                                    list2.Add(repoUpdateFile);
+                                                    files_to_update.Add(repoUpdateFile);
                                                     Updater.set_status("-> [" + repoUpdateFile.File + "] File not found! Updating...", true);
-                                                    num2++;
+                                                    source_count++;
                                                 }
                                             }
                                         }
                                     }
                                 }
-                                if (list2.Count > 0)
+                                if (files_to_update.Count > 0)
                                 {
-                                    list2.Add(new RepoUpdateFile("Tools\\SWShell.exe")
+                                    files_to_update.Add(new RepoUpdateFile("Tools\\SWShell.exe")
                                     {
                                         Shell = true,
                                         File = "Tools\\SWShell.exe"
                                     });
-                                    num2++;
+                                    source_count++;
                                 }
                                 Updater.set_status("-> Done!", true);
                                 Updater.set_status(string.Empty, true);
                                 Updater.set_status("¤ Generating update summary...", true);
-                                Updater.set_status("-> Source files: " + num2.ToString(), true);
-                                Updater.set_status("-> Files to update: " + list2.Count.ToString(), true);
-                                if (list2.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
+                                Updater.set_status("-> Source files: " + source_count.ToString(), true);
+                                Updater.set_status("-> Files to update: " + files_to_update.Count.ToString(), true);
+                                if (files_to_update.Count != 0 && !GlobalSettings.DO_NOT_DOWNLOAD)
                                 {
                                     Thread.Sleep(2000);
                                     Updater.set_status("¤ Downloading update files...", true);
-                                    int num3 = 0;
-                                    foreach (RepoUpdateFile dl in list2)
+                                    int downloaded_count = 0;
+                                    foreach (RepoUpdateFile dl in files_to_update)
                                     {
                                         Updater.set_status("¤ Downloading [" + dl.File + "]...", true);
                                         bool downloaded = false;
-                                        num = 0;
+                                        try_count = 0;
                                         while (true)
                                         {
                                             dl_error = false;
@@ -1967,12 +1955,12 @@ namespace SWCenter_v3
                                                 try
                                                 {
                                                     WebClient webClient = new WebClient();
-                                                    if (!Updater.is_inside_folder(text2, text2 + "\\" + dl.File))
+                                                    if (!Updater.is_inside_folder(temp_path, temp_path + "\\" + dl.File))
                                                     {
                                                         dl_error = true;
                                                         return;
                                                     }
-                                                    webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), text2 + "\\" + dl.File);
+                                                    webClient.DownloadFile(new Uri(GlobalSettings.UPDATE_URL + "?" + dl.File.Replace("\\", "/")), temp_path + "\\" + dl.File);
                                                     while (webClient.IsBusy)
                                                     {
                                                         Application.DoEvents();
@@ -2007,15 +1995,15 @@ namespace SWCenter_v3
                                                 downloaded = true;
                                                 break;
                                             }
-                                            if (num >= 3)
+                                            if (try_count >= 3)
                                             {
                                                 break;
                                             }
-                                            num++;
+                                            try_count++;
                                         }
                                         if (downloaded)
                                         {
-                                            num3++;
+                                            downloaded_count++;
                                         }
                                         else
                                         {
@@ -2024,8 +2012,8 @@ namespace SWCenter_v3
                                     }
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Generating download summary...", true);
-                                    Updater.set_status("-> OK: " + num3.ToString() + " Failed: " + (list2.Count - num3).ToString(), true);
-                                    if (list2.Count == num3)
+                                    Updater.set_status("-> OK: " + downloaded_count.ToString() + " Failed: " + (files_to_update.Count - downloaded_count).ToString(), true);
+                                    if (files_to_update.Count == downloaded_count)
                                     {
                                         Updater.set_status("-> All files downloaded succesfully!", true);
                                     }
@@ -2038,35 +2026,32 @@ namespace SWCenter_v3
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("¤ Updating files...", true);
                                     Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                                    string[] directories = Directory.GetDirectories(text2);
-                                    string[] array2 = directories;
-                                    for (int i = 0; i < array2.Length; i++)
+                                    string[] directories = Directory.GetDirectories(temp_path);
+                                    for (int i = 0; i < directories.Length; i++)
                                     {
-                                        string text4 = array2[i];
-                                        string[] files3 = Directory.GetFiles(text4);
-                                        string[] array3 = files3;
-                                        for (int j = 0; j < array3.Length; j++)
+                                        string dir = directories[i];
+                                        string[] files = Directory.GetFiles(dir);
+                                        for (int j = 0; j < files.Length; j++)
                                         {
-                                            string text5 = array3[j];
+                                            string file = files[j];
                                             try
                                             {
-                                                FileInfo fileInfo = new FileInfo(text5);
-                                                string fileName = Path.GetFileName(text5);
-                                                string name = new DirectoryInfo(text4).Name;
+                                                FileInfo fileInfo = new FileInfo(file);
+                                                string fileName = Path.GetFileName(file);
+                                                string name = new DirectoryInfo(dir).Name;
                                                 if (Directory.Exists(GlobalSettings.UPDATE_PATH + "\\" + name))
                                                 {
-                                                    if (!text5.Contains("SWShell.exe"))
+                                                    if (!file.Contains("SWShell.exe"))
                                                     {
-                                                        int i2 = Updater._rnd.Next(1000, 100000);
-                                                        string text6 = i2.ToString() + ".tmp";
-                                                        fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + text6, true);
-                                                        File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + text6, FileAttributes.Normal);
+                                                        string tmp_name = Updater._rnd.Next(1000, 100000).ToString() + ".tmp";
+                                                        fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + tmp_name, true);
+                                                        File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + tmp_name, FileAttributes.Normal);
                                                         Updater.set_status(string.Concat(new string[]
                                                         {
                                                             "¤ ",
-                                                            Path.GetFileName(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + text6),
+                                                            Path.GetFileName(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + tmp_name),
                                                             " -> ",
-                                                            new DirectoryInfo(text4).Name
+                                                            new DirectoryInfo(dir).Name
                                                         }), true);
                                                     }
                                                     else
@@ -2078,7 +2063,7 @@ namespace SWCenter_v3
                                                             "¤ ",
                                                             Path.GetFileName(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName),
                                                             " -> ",
-                                                            new DirectoryInfo(text4).Name
+                                                            new DirectoryInfo(dir).Name
                                                         }), true);
                                                     }
                                                 }
@@ -2087,17 +2072,17 @@ namespace SWCenter_v3
                                                     Directory.CreateDirectory(GlobalSettings.UPDATE_PATH + "\\Tools");
                                                     fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, true);
                                                     File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name + "\\" + fileName, FileAttributes.Normal);
-                                                    Updater.set_status("¤ " + Path.GetFileName(text5) + " -> " + new DirectoryInfo(text4).Name, true);
+                                                    Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                                 }
                                             }
                                             catch (Exception)
                                             {
-                                                Updater.set_status("-> " + Path.GetFileName(text5) + " skipped!", true);
+                                                Updater.set_status("-> " + Path.GetFileName(file) + " skipped!", true);
                                             }
                                         }
                                     }
-                                    Updater.clear_folder(text2);
-                                    Updater.clear_root_folder(text2);
+                                    Updater.clear_folder(temp_path);
+                                    Updater.clear_root_folder(temp_path);
                                     Updater.set_status("-> Temp directory removed!", true);
                                     Updater.set_status(string.Empty, true);
                                     Updater.set_status("-- Update complete! --", true);
@@ -2121,15 +2106,15 @@ namespace SWCenter_v3
             update_end:
                 if (failed)
                 {
-                    Updater.clear_folder(text2);
-                    Updater.clear_root_folder(text2);
+                    Updater.clear_folder(temp_path);
+                    Updater.clear_root_folder(temp_path);
                     Updater.set_status("-> Temp directory removed!", true);
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("-- Update failed! --", true);
                     return false;
                 }
-                Updater.clear_folder(text2);
-                Updater.clear_root_folder(text2);
+                Updater.clear_folder(temp_path);
+                Updater.clear_root_folder(temp_path);
                 return true;
             }
             catch (Exception)
@@ -2140,7 +2125,7 @@ namespace SWCenter_v3
 
         public static bool update_sw_from_package()
         {
-            string text = string.Empty;
+            string used_temp_path = string.Empty;
             try
             {
                 Updater.set_status("¤ Starting software update...", true);
@@ -2152,10 +2137,9 @@ namespace SWCenter_v3
                 }
                 else
                 {
-                    UpdateFile[] array = update_files;
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < update_files.Length; i++)
                     {
-                        UpdateFile updateFile = array[i];
+                        UpdateFile updateFile = update_files[i];
                         if (updateFile != null)
                         {
                             Updater.set_status(string.Empty, true);
@@ -2166,42 +2150,42 @@ namespace SWCenter_v3
                                 break;
                             }
                             Updater.set_status("¤ Unpacking update package...", true);
-                            string text2 = Environment.GetEnvironmentVariable("TEMP");
-                            if (text2 == string.Empty)
+                            string temp_root = Environment.GetEnvironmentVariable("TEMP");
+                            if (temp_root == string.Empty)
                             {
-                                text2 = Path.GetDirectoryName(Application.ExecutablePath);
+                                temp_root = Path.GetDirectoryName(Application.ExecutablePath);
                             }
-                            string text3 = "tmp" + Updater._rnd.Next(10000, 99999);
-                            text3 = text2 + "\\" + text3;
-                            text = text3;
+                            string temp_path = "tmp" + Updater._rnd.Next(10000, 99999);
+                            temp_path = temp_root + "\\" + temp_path;
+                            used_temp_path = temp_path;
                             ZipFile zipFile = null;
                             bool unpacked = true;
                             try
                             {
                                 Updater.set_status("¤ Creating temp directory...", true);
-                                if (!Directory.Exists(text3))
+                                if (!Directory.Exists(temp_path))
                                 {
-                                    Directory.CreateDirectory(text3);
+                                    Directory.CreateDirectory(temp_path);
                                 }
-                                if (!Directory.Exists(text3 + "\\Common"))
+                                if (!Directory.Exists(temp_path + "\\Common"))
                                 {
-                                    Directory.CreateDirectory(text3 + "\\Common");
+                                    Directory.CreateDirectory(temp_path + "\\Common");
                                 }
-                                if (!Directory.Exists(text3 + "\\KVMConfig"))
+                                if (!Directory.Exists(temp_path + "\\KVMConfig"))
                                 {
-                                    Directory.CreateDirectory(text3 + "\\KVMConfig");
+                                    Directory.CreateDirectory(temp_path + "\\KVMConfig");
                                 }
-                                if (!Directory.Exists(text3 + "\\KVMControl"))
+                                if (!Directory.Exists(temp_path + "\\KVMControl"))
                                 {
-                                    Directory.CreateDirectory(text3 + "\\KVMControl");
+                                    Directory.CreateDirectory(temp_path + "\\KVMControl");
                                 }
-                                if (!Directory.Exists(text3 + "\\KVMServer"))
+                                if (!Directory.Exists(temp_path + "\\KVMServer"))
                                 {
-                                    Directory.CreateDirectory(text3 + "\\KVMServer");
+                                    Directory.CreateDirectory(temp_path + "\\KVMServer");
                                 }
-                                if (!Directory.Exists(text3 + "\\Tools"))
+                                if (!Directory.Exists(temp_path + "\\Tools"))
                                 {
-                                    Directory.CreateDirectory(text3 + "\\Tools");
+                                    Directory.CreateDirectory(temp_path + "\\Tools");
                                 }
                                 zipFile = new ZipFile(updateFile.Path);
                                 if (zipFile != null)
@@ -2213,30 +2197,30 @@ namespace SWCenter_v3
                                             if (current.IsDirectory)
                                             {
                                                 string text4 = current.Name;
-                                                if (!Updater.is_inside_folder(text3, text3 + "\\" + text4))
+                                                if (!Updater.is_inside_folder(temp_path, temp_path + "\\" + text4))
                                                 {
                                                     Updater.set_status("-> " + text4.Replace("/", "\\") + " skipped!", true);
                                                     continue;
                                                 }
-                                                Directory.CreateDirectory(text3 + "\\" + text4);
+                                                Directory.CreateDirectory(temp_path + "\\" + text4);
                                                 Updater.set_status("-> " + text4.Replace("/", "\\"), true);
                                             }
                                             else if (current.IsFile)
                                             {
                                                 string name = current.Name;
-                                                string path = Path.Combine(text3, name);
-                                                if (!Updater.is_inside_folder(text3, path))
+                                                string path = Path.Combine(temp_path, name);
+                                                if (!Updater.is_inside_folder(temp_path, path))
                                                 {
                                                     Updater.set_status("-> " + name.Replace("/", "\\") + " skipped!", true);
                                                     continue;
                                                 }
                                                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                                                byte[] array2 = new byte[4096];
+                                                byte[] buffer = new byte[4096];
                                                 using (Stream inputStream = zipFile.GetInputStream(current))
                                                 {
                                                     using (Stream stream = File.Create(path))
                                                     {
-                                                        StreamUtils.Copy(inputStream, stream, array2);
+                                                        StreamUtils.Copy(inputStream, stream, buffer);
                                                     }
                                                 }
                                                 Updater.set_status("-> " + name.Replace("/", "\\"), true);
@@ -2275,21 +2259,19 @@ namespace SWCenter_v3
                             Thread.Sleep(2000);
                             Updater.set_status("¤ Updating files...", true);
                             Updater.set_status("-> Root: " + GlobalSettings.UPDATE_PATH, true);
-                            string[] directories = Directory.GetDirectories(text3);
-                            string[] array3 = directories;
-                            for (int j = 0; j < array3.Length; j++)
+                            string[] directories = Directory.GetDirectories(temp_path);
+                            for (int j = 0; j < directories.Length; j++)
                             {
-                                string text5 = array3[j];
-                                string[] files = Directory.GetFiles(text5);
-                                string[] array4 = files;
-                                for (int k = 0; k < array4.Length; k++)
+                                string dir = directories[j];
+                                string[] files = Directory.GetFiles(dir);
+                                for (int k = 0; k < files.Length; k++)
                                 {
-                                    string text6 = array4[k];
+                                    string file = files[k];
                                     try
                                     {
-                                        FileInfo fileInfo = new FileInfo(text6);
-                                        string fileName = Path.GetFileName(text6);
-                                        string name2 = new DirectoryInfo(text5).Name;
+                                        FileInfo fileInfo = new FileInfo(file);
+                                        string fileName = Path.GetFileName(file);
+                                        string name2 = new DirectoryInfo(dir).Name;
                                         if (Directory.Exists(GlobalSettings.UPDATE_PATH + "\\" + name2))
                                         {
                                             if (!fileName.Contains("SWUpdater.exe"))
@@ -2301,31 +2283,31 @@ namespace SWCenter_v3
                                                 string location = Assembly.GetExecutingAssembly().Location;
                                                 if (!(location != GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName))
                                                 {
-                                                    string text7 = GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName + ".tmp";
-                                                    if (File.Exists(text7))
+                                                    string tmp_path = GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName + ".tmp";
+                                                    if (File.Exists(tmp_path))
                                                     {
-                                                        File.Delete(text7);
+                                                        File.Delete(tmp_path);
                                                     }
-                                                    File.Move(location, text7);
+                                                    File.Move(location, tmp_path);
                                                     fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName, true);
                                                     File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName, FileAttributes.Normal);
-                                                    Updater.set_status("¤ " + Path.GetFileName(text6) + " -> " + new DirectoryInfo(text5).Name, true);
+                                                    Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                                     continue;
                                                 }
                                                 fileInfo.CopyTo(GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName, true);
                                             }
                                             File.SetAttributes(GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName, FileAttributes.Normal);
-                                            Updater.set_status("¤ " + Path.GetFileName(text6) + " -> " + new DirectoryInfo(text5).Name, true);
+                                            Updater.set_status("¤ " + Path.GetFileName(file) + " -> " + new DirectoryInfo(dir).Name, true);
                                         }
                                     }
                                     catch (Exception)
                                     {
-                                        Updater.set_status("-> " + Path.GetFileName(text6) + " skipped!", true);
+                                        Updater.set_status("-> " + Path.GetFileName(file) + " skipped!", true);
                                     }
                                 }
                             }
-                            Updater.clear_folder(text3);
-                            Updater.clear_root_folder(text3);
+                            Updater.clear_folder(temp_path);
+                            Updater.clear_root_folder(temp_path);
                             Updater.set_status("-- Temp directory removed! --", true);
                             Updater.set_status(string.Empty, true);
                             Updater.set_status("-- Update complete! --", true);
@@ -2333,10 +2315,10 @@ namespace SWCenter_v3
                         }
                     }
                 }
-                if (text != string.Empty)
+                if (used_temp_path != string.Empty)
                 {
-                    Updater.clear_folder(text);
-                    Updater.clear_root_folder(text);
+                    Updater.clear_folder(used_temp_path);
+                    Updater.clear_root_folder(used_temp_path);
                     Updater.set_status("-> Temp directory removed!", true);
                     Updater.set_status(string.Empty, true);
                     Updater.set_status("-- Update failed! --", true);
