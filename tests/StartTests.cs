@@ -21,10 +21,10 @@ namespace SWCenter_v3.Tests
                 timer.Tick += (s, e) =>
                 {
                     if (GlobalSettings.MAINFRAME == null || !GlobalSettings.MAINFRAME.Visible
-                        || TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "server_KVMConfig").Text == "...")
+                        || TestEnv.find(GlobalSettings.MAINFRAME._update_frame_0, "server_KVMConfig").Text == "...")
                         return;
-                    installed = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "installed_KVMConfig").Text;
-                    server = TestEnv.find(GlobalSettings.MAINFRAME._upload_frame_0, "server_KVMConfig").Text;
+                    installed = TestEnv.find(GlobalSettings.MAINFRAME._update_frame_0, "installed_KVMConfig").Text;
+                    server = TestEnv.find(GlobalSettings.MAINFRAME._update_frame_0, "server_KVMConfig").Text;
                     // Not Close(): Mono at times posts its quit message to the closing window and
                     // loses it, so Application.Run would never return.
                     Application.Exit();

@@ -14,7 +14,7 @@ namespace SWCenter_v3.Tests
     {
         static string log_of(MainFrame frame)
         {
-            return TestEnv.find(frame._upload_frame_0, "textBox1").Text;
+            return TestEnv.find(frame._update_frame_0, "textBox1").Text;
         }
 
         [Theory]
@@ -177,10 +177,10 @@ namespace SWCenter_v3.Tests
 
                 MainFrame frame = env.open_main_frame();
 
-                Assert.Equal("1.4b", TestEnv.find(frame._upload_frame_0, "installed_KVMConfig").Text);
-                Assert.Equal("Not installed", TestEnv.find(frame._upload_frame_0, "installed_KVMControl").Text);
-                Assert.Equal("Not installed", TestEnv.find(frame._upload_frame_0, "installed_KVMServer").Text);
-                Assert.Equal("1.4b", TestEnv.find(frame._upload_frame_0, "installed_SWUpdater").Text);
+                Assert.Equal("1.4b", TestEnv.find(frame._update_frame_0, "installed_KVMConfig").Text);
+                Assert.Equal("Not installed", TestEnv.find(frame._update_frame_0, "installed_KVMControl").Text);
+                Assert.Equal("Not installed", TestEnv.find(frame._update_frame_0, "installed_KVMServer").Text);
+                Assert.Equal("1.4b", TestEnv.find(frame._update_frame_0, "installed_SWUpdater").Text);
             }
         }
 
@@ -190,7 +190,7 @@ namespace SWCenter_v3.Tests
             using (TestEnv env = new TestEnv())
             {
                 File.WriteAllText(Path.Combine(env.Server, "version.info"), "KVMConfig=1.5a\r\nKVMControl=1.6\r\nKVMServer=2.0c\r\nSWUpdater=1.1\r\n");
-                UP_0_Main page = env.open_main_frame()._upload_frame_0;
+                UP_0_Main page = env.open_main_frame()._update_frame_0;
                 Assert.Equal("1.5a", TestEnv.find(page, "server_KVMConfig").Text);
                 Assert.Equal("1.6", TestEnv.find(page, "server_KVMControl").Text);
                 Assert.Equal("2.0c", TestEnv.find(page, "server_KVMServer").Text);
@@ -198,7 +198,7 @@ namespace SWCenter_v3.Tests
             }
             using (TestEnv env = new TestEnv(server_up: false))
             {
-                UP_0_Main page = env.open_main_frame()._upload_frame_0;
+                UP_0_Main page = env.open_main_frame()._update_frame_0;
                 Assert.Equal("Unknown", TestEnv.find(page, "server_KVMConfig").Text);
                 Assert.Equal("Unknown", TestEnv.find(page, "server_SWUpdater").Text);
             }

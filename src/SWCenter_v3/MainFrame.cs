@@ -11,7 +11,7 @@ namespace SWCenter_v3
     /// </summary>
     public class MainFrame : Form
     {
-        public UP_0_Main _upload_frame_0;
+        public UP_0_Main _update_frame_0;
         public DL_0_Main _download_frame_0;
         private TabControl tabControl1;
         private TabPage tabPage1;
@@ -86,7 +86,7 @@ namespace SWCenter_v3
             this.tabControl1 = new TabControl();
             this.tabPage1 = new TabPage();
             this.tabPage2 = new TabPage();
-            this._upload_frame_0 = new UP_0_Main();
+            this._update_frame_0 = new UP_0_Main();
             this._download_frame_0 = new DL_0_Main();
             this.textBox1 = new TextBox();
             this.tabControl1.SuspendLayout();
@@ -101,7 +101,7 @@ namespace SWCenter_v3
             // 
             // tabPage1
             // 
-            this.tabPage1.Controls.Add(this._upload_frame_0);
+            this.tabPage1.Controls.Add(this._update_frame_0);
             this.tabPage1.Name = "tabPage1";
             this.tabPage1.Text = "Update";
             // 
@@ -111,10 +111,10 @@ namespace SWCenter_v3
             this.tabPage2.Name = "tabPage2";
             this.tabPage2.Text = "Download";
             // 
-            // _upload_frame_0
+            // _update_frame_0
             // 
-            this._upload_frame_0.Dock = DockStyle.Fill;
-            this._upload_frame_0.Name = "_upload_frame_0";
+            this._update_frame_0.Dock = DockStyle.Fill;
+            this._update_frame_0.Name = "_update_frame_0";
             // 
             // _download_frame_0
             // 

@@ -305,7 +305,7 @@ namespace SWCenter_v3
             GlobalSettings.MAINFRAME.set_status(msg);
             if (extend_to_pg)
             {
-                GlobalSettings.MAINFRAME._upload_frame_0.set_status(msg);
+                GlobalSettings.MAINFRAME._update_frame_0.set_status(msg);
             }
         }
 
@@ -2281,7 +2281,7 @@ namespace SWCenter_v3
                                             else
                                             {
                                                 string location = Assembly.GetExecutingAssembly().Location;
-                                                if (!(location != GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName))
+                                                if (location == GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName)
                                                 {
                                                     string tmp_path = GlobalSettings.UPDATE_PATH + "\\" + name2 + "\\" + fileName + ".tmp";
                                                     if (File.Exists(tmp_path))
